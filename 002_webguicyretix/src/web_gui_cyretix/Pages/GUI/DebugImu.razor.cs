@@ -1,0 +1,573 @@
+using System;
+using System.Collections.Generic;
+using System.Timers;
+using Blazorise;
+using Blazorise.Charts;
+using Config;
+using Common;
+using Microsoft.AspNetCore.Components;
+using Microsoft.JSInterop;
+using System.IO;
+using System.Security.Cryptography;
+using static Config.GuiCommandHandler;
+using Blazorise.Snackbar;
+using System.Linq.Expressions;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+
+
+namespace web_gui_cyretix.Pages.GUI
+{
+    [Route("/debug_imu")]
+    public partial class DebugImu : ComponentBase, IDisposable, IAsyncDisposable {
+        [Inject] NavigationManager NavigationManager { get; set; }
+        [Inject]  private INotificationService NotificationService { get; set; }
+        [Inject] private IJSRuntime JSRuntime  { get; set; }
+
+        private Timer main_timer = new Timer();
+        SnackbarStack snackbarStack;
+
+        private int fusion_alpha = 50, fusion_beta = 60, fusion_sigma_x = 2, fusion_sigma_y = 2, fusion_sigma_z = 2;
+        private string checkedValue = "ROS2";
+
+
+
+        string[] Labels = new string[6] { "Red","Blue","Yellow","Green","Purple","Orange"};
+
+        List<string> backgroundColors = new List<string>
+        {
+            ChartColor.FromRgba(0,206,209, 1f), //cyan
+            ChartColor.FromRgba(138,43,226, 1f), //purple
+            ChartColor.FromRgba(255, 206, 86, 1f),
+            ChartColor.FromRgba(75, 192, 192, 0.2f),
+            ChartColor.FromRgba(153, 102, 255, 0.2f),
+            ChartColor.FromRgba(255, 159, 64, 0.2f)
+        };
+
+        List<string> borderColors = new List<string>
+        {
+            ChartColor.FromRgba(0,206,209, 1f), //cyan
+            ChartColor.FromRgba(138,43,226, 1f), //purple
+            ChartColor.FromRgba(255, 206, 86, 1f),
+            ChartColor.FromRgba(75, 192, 192, 1f),
+            ChartColor.FromRgba(153, 102, 255, 1f),
+            ChartColor.FromRgba(255, 159, 64, 1f)
+        };
+
+        List<string> data_times = new List<string>();
+
+
+
+        LineChart<double> lineChart1;
+        LineChart<double> lineChart2;
+        LineChart<double> lineChart3;
+        LineChart<double> lineChart4;
+
+        LineChartOptions ops = new LineChartOptions();
+        LineChartOptions ops1 = new LineChartOptions();
+        LineChartOptions ops2 = new LineChartOptions();
+        LineChartOptions ops3 = new LineChartOptions();
+
+        List<string> messages = new List<string>();
+
+        bool first_time_imu = true;
+        /// <summary>
+        /// dataLength sets how many samples a chart keeps before old ones are shifted out.
+        /// data_count stops rising once it passes dataLength.
+        /// </summary>
+        int render_counter = 0,data_count = 0,dataLength = 100;
+
+        bool viz_data_ready;
+        public static double[] imu_acc = new double[3];
+        public static double[] imu_gyro = new double[3];
+        public static double[] imu_euler = new double[3];
+
+        /// <summary>
+        /// Takes a snapshot of the device's current IMU status for the timer to draw. A new
+        /// snapshot is taken only after the previous one has been drawn, because onDataUpdate
+        /// clears viz_data_ready. Updates that arrive before then are skipped, not queued.
+        /// </summary>
+        public void updateViz()
+        {
+            if( viz_data_ready == false){
+
+                // The status is deep-copied so the values drawn are a fixed snapshot, separate
+                // from the shared status object.
+                gui_device_imu_status = ClientStatics.ref_net.current_device_imu_status.DeepCopy();
+                viz_data_ready = true;
+            }
+        }
+
+        DeviceImuStatus gui_device_imu_status = new DeviceImuStatus();
+        private Task OnCheckedValueChanged(string value)
+        {
+            checkedValue = value;
+            return Task.CompletedTask;
+        }
+
+
+        [Inject] IMessageService MessageService { get; set; }
+        private Task ShowInfoMessage()
+        {
+            return MessageService.Info( "This is a simple info message!", "Hello" );
+        }
+
+        /// <summary>
+        /// The chart references exist only after the first render, so the charts are set up here
+        /// and not during initialization.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync( bool firstRender )
+        {
+
+            if( firstRender )
+            {
+                // now lineChart has a reference to the chart
+                await HandleRedraw1();
+                await HandleRedraw2();
+                await HandleRedraw3();
+                await HandleRedraw4();
+            }
+        }
+
+        /// <summary>
+        /// Clears the chart, applies its options and adds the current labels plus three empty
+        /// datasets. onDataUpdate fills these datasets by index. The other HandleRedraw methods
+        /// follow the same pattern for their own charts.
+        /// </summary>
+        async Task HandleRedraw1()
+        {
+            await lineChart1.Clear();
+
+            await lineChart1.SetOptions( ops );
+            await lineChart1.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetEuler(0), GetLineChartDatasetEuler(1), GetLineChartDatasetEuler(2));
+
+
+        }
+        async Task HandleRedraw2()
+        {
+            await lineChart2.Clear();
+
+            await lineChart2.SetOptions( ops1 );
+            await lineChart2.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetAcc(0), GetLineChartDatasetAcc(1), GetLineChartDatasetAcc(2));
+
+
+        }
+        async Task HandleRedraw3()
+        {
+            await lineChart3.Clear();
+
+            await lineChart3.SetOptions( ops2 );
+            await lineChart3.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetGyro(0), GetLineChartDatasetGyro(1), GetLineChartDatasetGyro(2));
+
+
+        }
+        async Task HandleRedraw4()
+        {
+            await lineChart4.Clear();
+
+            await lineChart4.SetOptions( ops3 );
+            await lineChart4.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetMag(0), GetLineChartDatasetMag(1), GetLineChartDatasetMag(2));
+
+
+        }
+
+        /// <summary>
+        /// Index 0, 1 or 2 gives Roll, Pitch or Yaw, using the first three colors. Any other index
+        /// returns null.
+        /// </summary>
+        private LineChartDataset<double> GetLineChartDatasetEuler( int index )
+        {
+            if( index == 0 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Roll",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[0],
+                    BorderColor = borderColors[0],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            if( index == 1 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Pitch",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[1],
+                    BorderColor = borderColors[1],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            if( index == 2 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Yaw",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[2],
+                    BorderColor = borderColors[2],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            return null;
+        }
+        /// <summary>
+        /// Index 0, 1 or 2 gives the X, Y or Z dataset. Any other index returns null. The Gyro and
+        /// Mag versions follow the same rule.
+        /// </summary>
+        private LineChartDataset<double> GetLineChartDatasetAcc( int index )
+        {
+            if( index == 0 )
+                return new LineChartDataset<double>
+                {
+                    Label = "X",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[0],
+                    BorderColor = borderColors[0],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            if( index == 1 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Y",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[1],
+                    BorderColor = borderColors[1],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            if( index == 2 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Z",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[2],
+                    BorderColor = borderColors[2],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            return null;
+        }
+        private LineChartDataset<double> GetLineChartDatasetGyro( int index )
+        {
+            if( index == 0 )
+                return new LineChartDataset<double>
+                {
+                    Label = "X",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[0],
+                    BorderColor = borderColors[0],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            if( index == 1 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Y",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[1],
+                    BorderColor = borderColors[1],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            if( index == 2 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Z",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[2],
+                    BorderColor = borderColors[2],
+                    Fill = false,
+                    PointRadius = 0,
+                    Tension = 0.1f,
+                    BorderDash = new List<int>()
+                };
+            return null;
+        }
+        /// <summary>
+        /// Unlike the other datasets, these set no Tension.
+        /// </summary>
+        private LineChartDataset<double> GetLineChartDatasetMag( int index )
+        {
+            if( index == 0 )
+                return new LineChartDataset<double>
+                {
+                    Label = "X",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[0],
+                    BorderColor = borderColors[0],
+                    Fill = false,
+                    PointRadius = 0,
+                    BorderDash = new List<int>()
+                };
+            if( index == 1 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Y",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[1],
+                    BorderColor = borderColors[1],
+                    Fill = false,
+                    PointRadius = 0,
+                    BorderDash = new List<int>()
+                };
+            if( index == 2 )
+                return new LineChartDataset<double>
+                {
+                    Label = "Z",
+                    Data = new List<double>(),
+                    BackgroundColor = backgroundColors[2],
+                    BorderColor = borderColors[2],
+                    Fill = false,
+                    PointRadius = 0,
+                    BorderDash = new List<int>()
+                };
+            return null;
+        }
+
+        protected override void OnInitialized()
+        {
+            base.OnInitialized();
+        }
+
+        /// <summary>
+        /// Runs on each timer tick, every 30 ms. It does work only when updateViz has set
+        /// viz_data_ready, so ticks with no new sample do nothing.
+        /// </summary>
+        public void onDataUpdate()
+        {
+            if( viz_data_ready ){
+                
+                // The quaternion is converted once, and the same angles go to both the 3D view and
+                // the Euler chart.
+                Vector3 gui_device_imu_status_euler_angles = ClientStatics.QuaternionToEuler( 
+                    new Config.Quaternion ( gui_device_imu_status.orientation.x,
+                        gui_device_imu_status.orientation.y, 
+                        gui_device_imu_status.orientation.z, 
+                        gui_device_imu_status.orientation.w ) );
+                
+                // The call is not awaited. The 3D scene gets the angles as x, y, z in that order,
+                // the same order as Roll, Pitch and Yaw on the chart.
+                JSRuntime.InvokeAsync<object>( "setEuler", new object[3] { gui_device_imu_status_euler_angles.x, 
+                    gui_device_imu_status_euler_angles.y, gui_device_imu_status_euler_angles.z } );
+
+                // The label is minute, second and millisecond joined by commas, with no zero
+                // padding. For example, 5 min 7 s 42 ms gives "5,7,42".
+                string time_pass = DateTime.Now.Minute.ToString() + "," + DateTime.Now.Second.ToString() + "," + DateTime.Now.Millisecond.ToString();
+                // Each chart gets its label before its data, so the new label and the three new
+                // points share one x position.
+                lineChart1.AddLabels( time_pass );//add label first
+                lineChart2.AddLabels( time_pass );//add label first
+                lineChart3.AddLabels( time_pass );//add label first
+                lineChart4.AddLabels( time_pass );//add label first
+
+                // Dataset indices 0 to 2 match the three datasets created in the HandleRedraw
+                // methods.
+                lineChart1.AddData( 0, gui_device_imu_status_euler_angles.x );
+                lineChart1.AddData( 1, gui_device_imu_status_euler_angles.y  );
+                lineChart1.AddData( 2, gui_device_imu_status_euler_angles.z  );
+
+                lineChart2.AddData( 0, gui_device_imu_status.linear_acceleration.x  );
+                lineChart2.AddData( 1, gui_device_imu_status.linear_acceleration.y  );
+                lineChart2.AddData( 2, gui_device_imu_status.linear_acceleration.z  );
+
+                lineChart3.AddData( 0, gui_device_imu_status.angular_velocity.x  );
+                lineChart3.AddData( 1, gui_device_imu_status.angular_velocity.y  );
+                lineChart3.AddData( 2, gui_device_imu_status.angular_velocity.z  );
+
+                lineChart4.AddData( 0, gui_device_imu_status.orientation_covariance[0]  );
+                lineChart4.AddData( 1, gui_device_imu_status.orientation_covariance[1]  );
+                lineChart4.AddData( 2, gui_device_imu_status.orientation_covariance[2]  );
+
+                // data_count starts at 0 and rises by one per sample up to 101. From the 102nd
+                // sample on, the oldest label and point are dropped from every chart as each new
+                // one is added, so each chart holds 101 points from then on.
+                if( data_count > dataLength )
+                {
+                    // Every chart must shift its label and all three datasets together. Otherwise
+                    // labels and points fall out of step.
+                    lineChart1.ShiftLabel();
+                    lineChart1.ShiftData( 0 );
+                    lineChart1.ShiftData( 1 );
+                    lineChart1.ShiftData( 2 );
+
+                    lineChart2.ShiftLabel();
+                    lineChart2.ShiftData( 0 );
+                    lineChart2.ShiftData( 1 );
+                    lineChart2.ShiftData( 2 );
+
+                    lineChart3.ShiftLabel();
+                    lineChart3.ShiftData( 0 );
+                    lineChart3.ShiftData( 1 );
+                    lineChart3.ShiftData( 2 );
+
+                    lineChart4.ShiftLabel();
+                    lineChart4.ShiftData( 0 );
+                    lineChart4.ShiftData( 1 );
+                    lineChart4.ShiftData( 2 );
+                }
+                else{
+                    data_count++;
+                }
+                lineChart1.Update();
+                lineChart2.Update();
+                lineChart3.Update();
+                lineChart4.Update();
+
+                // The page is refreshed after the charts are updated.
+                this.StateHasChanged();
+                // The flag is cleared last, so updateViz cannot swap the snapshot while it is
+                // being drawn.
+                viz_data_ready = false;
+            }
+        }
+
+        /// <summary>
+        /// This runs only on the first render. Any open websocket connections are shut down before
+        /// subscribing and connecting, so this page starts with one fresh connection to the main
+        /// device.
+        /// </summary>
+        protected override async void OnAfterRender( bool firstRender )
+        {
+
+            if( firstRender )
+            {
+                ClientStatics.shutdownWebsocketNetwork();
+                ClientStatics.shutdownWebsocketManagerNetwork();
+                // The handler is subscribed before connecting, so the first IMU update after
+                // connecting reaches this page.
+                ClientStatics.OnDataUpdatedIMU += updateViz;
+                await ClientStatics.connectWebsocketNetwork(  DeviceType.Main );
+                // Waits half a second after connecting, then creates the 3D scene in the
+                // threejs_content element.
+                await Task.Delay( 500 );
+                // A reference to this component is handed to the script when the scene is created.
+                await JSRuntime.InvokeAsync<object>( "createScene", DotNetObjectReference.Create( this ) );
+            }
+        }
+
+        /// <summary>
+        /// Unsubscribes first so no snapshot is taken after the page goes away, then removes the 3D
+        /// scene.
+        /// </summary>
+        public async ValueTask DisposeAsync()
+        {
+            ClientStatics.OnDataUpdatedIMU -= updateViz;
+            await JSRuntime.InvokeAsync<object>( "removeScene" );
+        }
+
+
+        protected override async Task OnInitializedAsync()
+        {
+
+            // An animation length of zero means each 30 ms update is drawn without an animated
+            // transition.
+            ops.Animation = new Blazorise.Charts.ChartAnimation();
+            ops.Animation.Duration = 0;
+
+            ops.Scales = new Blazorise.Charts.ChartScales();
+            ops.Scales.Y = new Blazorise.Charts.ChartAxis();
+            ops.Scales.X = new Blazorise.Charts.ChartAxis();
+            ops.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
+            ops.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            ops.Scales.Y.Title.Display = true;
+            // The axis title only labels the chart. Values are plotted exactly as they arrive.
+            ops.Scales.Y.Title.Text = "Rotation (rad)";
+            ops.Scales.X.Title.Display = true;
+            ops.Scales.X.Title.Text = "Time (s)";
+
+            ops1.Animation = new Blazorise.Charts.ChartAnimation();
+            ops1.Animation.Duration = 0;
+
+            ops1.Scales = new Blazorise.Charts.ChartScales();
+            ops1.Scales.Y = new Blazorise.Charts.ChartAxis();
+            ops1.Scales.X = new Blazorise.Charts.ChartAxis();
+            ops1.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
+            ops1.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            ops1.Scales.Y.Title.Display = true;
+            ops1.Scales.Y.Title.Text = "Acceleration (m/s2)";
+            ops1.Scales.X.Title.Display = true;
+            ops1.Scales.X.Title.Text = "Time (s)";
+
+
+            ops2.Animation = new Blazorise.Charts.ChartAnimation();
+            ops2.Animation.Duration = 0;
+
+            ops2.Scales = new Blazorise.Charts.ChartScales();
+            ops2.Scales.Y = new Blazorise.Charts.ChartAxis();
+            ops2.Scales.X = new Blazorise.Charts.ChartAxis();
+            ops2.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
+            ops2.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            ops2.Scales.Y.Title.Display = true;
+            ops2.Scales.Y.Title.Text = "Angular velocity (rad/s)";
+            ops2.Scales.X.Title.Display = true;
+            ops2.Scales.X.Title.Text = "Time (s)";
+
+            ops3.Animation = new Blazorise.Charts.ChartAnimation();
+            ops3.Animation.Duration = 0;
+
+            ops3.Scales = new Blazorise.Charts.ChartScales();
+            ops3.Scales.Y = new Blazorise.Charts.ChartAxis();
+            ops3.Scales.X = new Blazorise.Charts.ChartAxis();
+            ops3.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
+            ops3.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            ops3.Scales.Y.Title.Display = true;
+            ops3.Scales.Y.Title.Text = "Gauss (G)";
+            ops3.Scales.X.Title.Display = true;
+            ops3.Scales.X.Title.Text = "Time (s)";
+
+
+
+
+            // The timer fires every 30 ms on a thread-pool thread. It only polls the
+            // viz_data_ready flag, so the charts update no faster than new snapshots arrive.
+            main_timer.Interval = 30;
+            main_timer.Elapsed += OnTimedEvent;
+            main_timer.Start();
+            StateHasChanged();
+        }
+
+        private void OnTimedEvent(Object source, ElapsedEventArgs e)
+        {
+            onDataUpdate();
+
+        }
+
+
+        void IDisposable.Dispose()
+        {
+            // The explicit interface member sends all disposal through the public Dispose method.
+            Dispose(); // Calls the parameterless Dispose()
+        }
+
+        /// <summary>
+        /// The timer is disabled, closed and set to null. A second call to Dispose finds null and
+        /// does nothing.
+        /// </summary>
+        public void Dispose()
+        {
+            if (main_timer != null)
+            {
+                main_timer.Enabled = false;
+                main_timer.Close();
+                main_timer = null;
+            }
+        }
+
+    }
+}
