@@ -2,6 +2,7 @@ using ProtoBuf;
 
 namespace Common
 {
+    [ProtoContract]
     public class DeviceServo2Status
     {
         /// <summary>

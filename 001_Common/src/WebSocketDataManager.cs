@@ -8,6 +8,7 @@ using Microsoft.JSInterop;
 using YamlDotNet.Serialization;
 using System.IO;
 using ProtoBuf;
+using Serializer = ProtoBuf.Serializer;
 
 namespace Common
 {

@@ -45,7 +45,7 @@ namespace Common
                 
 
             }
-            protected override void OnError(ErrorEventArgs e)
+            protected override void OnError(WebSocketSharp.ErrorEventArgs e)
             {
                 base.OnError(e);
             }
