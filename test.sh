@@ -1,0 +1,6 @@
+#!/usr/bin/env bash
+# Builds everything and runs every test.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build cyretix.slnx
+dotnet test cyretix.slnx --no-build
