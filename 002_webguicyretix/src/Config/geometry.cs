@@ -124,11 +124,10 @@ namespace Config
             // The components are reordered so that the standard formulas below can apply to this
             // axis layout.
             Quaternion q = new Quaternion(q1.w, q1.z, q1.x, q1.y); // Switch coordinates since this uses different conventions
-            // These three results are in radians, not degrees, unlike the pole branches, which
-            // multiply by 57.2958.
-            v.y = (float)Math.Atan2(2f * q.x * q.w + 2f * q.y * q.z, 1 - 2f * (q.z * q.z + q.w * q.w));     // Yaw
-            v.x = (float)Math.Asin(2f * (q.x * q.z - q.w * q.y));                             // Pitch
-            v.z = (float)Math.Atan2(2f * q.x * q.y + 2f * q.z * q.w, 1 - 2f * (q.y * q.y + q.z * q.z));      // Roll
+            // These three results are turned from radians into degrees, as in the pole branches.
+            v.y = (float)Math.Atan2(2f * q.x * q.w + 2f * q.y * q.z, 1 - 2f * (q.z * q.z + q.w * q.w)) * 57.2958;     // Yaw
+            v.x = (float)Math.Asin(2f * (q.x * q.z - q.w * q.y)) * 57.2958;                             // Pitch
+            v.z = (float)Math.Atan2(2f * q.x * q.y + 2f * q.z * q.w, 1 - 2f * (q.y * q.y + q.z * q.z)) * 57.2958;      // Roll
             return NormalizeAngles(v);
         }
 

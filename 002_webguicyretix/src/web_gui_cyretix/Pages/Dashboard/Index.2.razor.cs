@@ -344,32 +344,32 @@ namespace web_gui_cyretix.Pages.Dashboard
                 ClientStatics.updateTime();
                 // Values 1 to 10 map to device types; any other value sends an empty type string.
                 if (selectedValue.ToString() == "1")
-                    server_new_device_type = DeviceType.imu.ToString();
+                    server_new_device_type = DeviceType.IMU.ToString().ToLower();
 
                 if (selectedValue.ToString() == "2")
-                    server_new_device_type = DeviceType.camera.ToString();
+                    server_new_device_type = DeviceType.CAMERA.ToString().ToLower();
 
                 if (selectedValue.ToString() == "3")
-                    server_new_device_type = DeviceType.servo.ToString();
+                    server_new_device_type = DeviceType.SERVO.ToString().ToLower();
 
                 if (selectedValue.ToString() == "4")
-                    server_new_device_type = DeviceType.sonar.ToString();
+                    server_new_device_type = DeviceType.SONAR.ToString().ToLower();
 
                 if (selectedValue.ToString() == "5")
-                    server_new_device_type = DeviceType.gnx.ToString();
+                    server_new_device_type = DeviceType.GNX.ToString().ToLower();
 
                 if (selectedValue.ToString() == "6")
-                    server_new_device_type = DeviceType.radar.ToString();
+                    server_new_device_type = DeviceType.RADAR.ToString().ToLower();
 
                 if (selectedValue.ToString() == "7")
-                    server_new_device_type = DeviceType.n5g.ToString();
+                    server_new_device_type = DeviceType.N5G.ToString().ToLower();
 
                 if (selectedValue.ToString() == "8")
-                    server_new_device_type = DeviceType.eio.ToString();
+                    server_new_device_type = DeviceType.EIO.ToString().ToLower();
                 if (selectedValue.ToString() == "9")
-                    server_new_device_type = DeviceType.g2.ToString();
+                    server_new_device_type = DeviceType.G2.ToString().ToLower();
                 if (selectedValue.ToString() == "10")
-                    server_new_device_type = DeviceType.servo2.ToString();
+                    server_new_device_type = DeviceType.SERVO2.ToString().ToLower();
 
                 SendWizard(server_new_device_type, ClientStatics.unix_timestamp);
                 send_reply_manager = true;
@@ -551,57 +551,57 @@ namespace web_gui_cyretix.Pages.Dashboard
                 value_device_type = ClientStatics.ref_net_manager.current_device_manager_status.device_type.ToLower();
 
                 if (value_device_type == "imu")
-                    ClientStatics.device_type = DeviceType.imu;
+                    ClientStatics.device_type = DeviceType.IMU;
 
                 if (value_device_type == "camera")
-                    ClientStatics.device_type = DeviceType.camera;
+                    ClientStatics.device_type = DeviceType.CAMERA;
 
                 if (value_device_type == "servo")
-                    ClientStatics.device_type = DeviceType.servo;
+                    ClientStatics.device_type = DeviceType.SERVO;
 
                 if (value_device_type == "servo2")
-                    ClientStatics.device_type = DeviceType.servo2;
+                    ClientStatics.device_type = DeviceType.SERVO2;
 
                 if (value_device_type == "sonar")
-                    ClientStatics.device_type = DeviceType.sonar;
+                    ClientStatics.device_type = DeviceType.SONAR;
 
                 if (value_device_type == "g2")
-                    ClientStatics.device_type = DeviceType.g2;
+                    ClientStatics.device_type = DeviceType.G2;
 
                 if (value_device_type == "gnx")
-                    ClientStatics.device_type = DeviceType.gnx;
+                    ClientStatics.device_type = DeviceType.GNX;
 
                 if (value_device_type == "radar")
-                    ClientStatics.device_type = DeviceType.radar;
+                    ClientStatics.device_type = DeviceType.RADAR;
 
                 if (value_device_type == "n5g")
-                    ClientStatics.device_type = DeviceType.n5g;
+                    ClientStatics.device_type = DeviceType.N5G;
 
                 if (value_device_type == "eio")
-                    ClientStatics.device_type = DeviceType.eio;
+                    ClientStatics.device_type = DeviceType.EIO;
 
                 value_device_interface_type = ClientStatics.ref_net_manager.current_device_manager_status.interface_type;
                 value_device_type_long_name = value_device_type + "-" + value_device_interface_type;
 
                 // A known type starts the system-status socket. Otherwise the device type
                 // selection opens with the name space reset to "default".
-                if (ClientStatics.device_type == DeviceType.servo
-                    || ClientStatics.device_type == DeviceType.imu
-                    || ClientStatics.device_type == DeviceType.camera
-                    || ClientStatics.device_type == DeviceType.gnx
-                    || ClientStatics.device_type == DeviceType.g2
-                    || ClientStatics.device_type == DeviceType.servo2
-                    || ClientStatics.device_type == DeviceType.radar
-                    || ClientStatics.device_type == DeviceType.n5g
-                    || ClientStatics.device_type == DeviceType.sonar
-                    || ClientStatics.device_type == DeviceType.eio)
+                if (ClientStatics.device_type == DeviceType.SERVO
+                    || ClientStatics.device_type == DeviceType.IMU
+                    || ClientStatics.device_type == DeviceType.CAMERA
+                    || ClientStatics.device_type == DeviceType.GNX
+                    || ClientStatics.device_type == DeviceType.G2
+                    || ClientStatics.device_type == DeviceType.SERVO2
+                    || ClientStatics.device_type == DeviceType.RADAR
+                    || ClientStatics.device_type == DeviceType.N5G
+                    || ClientStatics.device_type == DeviceType.SONAR
+                    || ClientStatics.device_type == DeviceType.EIO)
                 {
                     wizard = false;
                     ClientStatics.shutdownWebsocketNetwork();
                     // This adds another handler on every STATUSDONE, so one reply can raise
                     // updateViz more than once; viz_data_ready absorbs the repeats.
                     ClientStatics.OnDataUpdatedSystem += updateViz;
-                    ClientStatics.connectWebsocketNetwork(DeviceType.system);
+                    ClientStatics.connectWebsocketNetwork(DeviceType.SYSTEM);
 
                 }
                 else

@@ -23,7 +23,6 @@ namespace web_gui_cyretix.Pages.Dashboard
         string value_ros2_distro_list = "";
         string value_old_dds_mode = "";
         string value_old_ros2_distro = "";
-        int value_domain_id = 0;
         List<string> distros = new();
         string value_name_space = "";
         string value_frame_id = "";

@@ -38,10 +38,13 @@ namespace web_gui_cyretix.Pages.Dashboard
         public LineChart<double> lineChartMemory;
         public LineChart<double> lineChartNetwork;
 
+        /// <summary>
+        /// Positions of each dataset's colours in backgroundColors and borderColors.
+        /// </summary>
+        enum DataSetMapping { osprocessor, osmemory, osnetwork_rx, osnetwork_tx }
+
         private int data_count = 0;
 
-
-        private SnackbarStack snackbarStack;
 
         private bool cancelClose;
 

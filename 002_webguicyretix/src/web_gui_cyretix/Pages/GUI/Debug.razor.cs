@@ -21,55 +21,55 @@ namespace web_gui_cyretix.Pages.GUI
             // for the single matching device_type is shown.
             if (inited)
             {
-                if (ClientStatics.device_type == DeviceType.Imu)
+                if (ClientStatics.device_type == DeviceType.IMU)
                 {
-                    builder.OpenComponent<DebugImu2>(0);
+                    builder.OpenComponent<DebugImu>(0);
                     builder.CloseComponent();
                 }
 
-                if (ClientStatics.device_type == DeviceType.Camera)
+                if (ClientStatics.device_type == DeviceType.CAMERA)
                 {
                     builder.OpenComponent<DebugCamera>(1);
                     builder.CloseComponent();
                 }
 
-                if (ClientStatics.device_type == DeviceType.Servo)
+                if (ClientStatics.device_type == DeviceType.SERVO)
                 {
                     builder.OpenComponent<DebugServo>(2);
                     builder.CloseComponent();
                 }
 
-                if (ClientStatics.device_type == DeviceType.Servo2)
+                if (ClientStatics.device_type == DeviceType.SERVO2)
                 {
                     builder.OpenComponent<DebugServo2>(3);
                     builder.CloseComponent();
                 }
 
-                if (ClientStatics.device_type == DeviceType.Sonar)
+                if (ClientStatics.device_type == DeviceType.SONAR)
                 {
                     builder.OpenComponent<DebugSonar>(4);
                     builder.CloseComponent();
                 }
 
-                if (ClientStatics.device_type == DeviceType.Gnx)
+                if (ClientStatics.device_type == DeviceType.GNX)
                 {
                     builder.OpenComponent<DebugGNX>(5);
                     builder.CloseComponent();
                 }
 
-                if (ClientStatics.device_type == DeviceType.EdgeROS)
+                if (ClientStatics.device_type == DeviceType.EIO)
                 {
-                    builder.OpenElement(6, "DebugEdgeROS");
-                    builder.CloseElement();
+                    builder.OpenComponent<DebugEDGEROS>(6);
+                    builder.CloseComponent();
                 }
 
-                if (ClientStatics.device_type == DeviceType.N5g)
+                if (ClientStatics.device_type == DeviceType.N5G)
                 {
                     builder.OpenComponent<DebugN5G>(7);
                     builder.CloseComponent();
                 }
 
-                if (ClientStatics.device_type == DeviceType.Radar)
+                if (ClientStatics.device_type == DeviceType.RADAR)
                 {
                     builder.OpenComponent<DebugRadar>(8);
                     builder.CloseComponent();
@@ -104,47 +104,47 @@ namespace web_gui_cyretix.Pages.GUI
             string val = ClientStatics.ref_net_manager.current_device_manager_status.device_type.ToLower();
             if (val == "imu")
             {
-                ClientStatics.device_type = DeviceType.Imu;
+                ClientStatics.device_type = DeviceType.IMU;
             }
 
             if (val == "camera")
             {
-                ClientStatics.device_type = DeviceType.Camera;
+                ClientStatics.device_type = DeviceType.CAMERA;
             }
 
             if (val == "servo")
             {
-                ClientStatics.device_type = DeviceType.Servo;
+                ClientStatics.device_type = DeviceType.SERVO;
             }
 
             if (val == "servo2")
             {
-                ClientStatics.device_type = DeviceType.Servo2;
+                ClientStatics.device_type = DeviceType.SERVO2;
             }
 
             if (val == "sonar")
             {
-                ClientStatics.device_type = DeviceType.Sonar;
+                ClientStatics.device_type = DeviceType.SONAR;
             }
 
             if (val == "gnx")
             {
-                ClientStatics.device_type = DeviceType.Gnx;
+                ClientStatics.device_type = DeviceType.GNX;
             }
 
             if (val == "eio")
             {
-                ClientStatics.device_type = DeviceType.EdgeROS;
+                ClientStatics.device_type = DeviceType.EIO;
             }
 
             if (val == "radar")
             {
-                ClientStatics.device_type = DeviceType.Radar;
+                ClientStatics.device_type = DeviceType.RADAR;
             }
 
             if (val == "n5g")
             {
-                ClientStatics.device_type = DeviceType.N5g;
+                ClientStatics.device_type = DeviceType.N5G;
             }
 
             // A new delegate wrapping the same method on the same instance compares equal, so this

@@ -194,7 +194,7 @@ namespace web_gui_cyretix.Pages.GUI
 
             System.IO.MemoryStream writer = new System.IO.MemoryStream();
             Serializer.Serialize<DeviceImuCommand>(writer, c);
-            ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.DATA, writer.ToArray());
+            ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.IMU, writer.ToArray());
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace web_gui_cyretix.Pages.GUI
 
         /// <summary>
         /// Bias, quaternion and magnetic calibration send only the command name, with no status
-        /// payload. Each one is serialized with protobuf and sent over the DATA channel.
+        /// payload. Each one is serialized with protobuf and sent over the IMU channel.
         /// </summary>
         public void sendSetBias()
         {
@@ -259,7 +259,7 @@ namespace web_gui_cyretix.Pages.GUI
             c.command = "setBias";
             System.IO.MemoryStream writer = new System.IO.MemoryStream();
             Serializer.Serialize<DeviceImuCommand>(writer, c);
-            ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.DATA, writer.ToArray());
+            ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.IMU, writer.ToArray());
         }
 
         public void sendSetQuat()
@@ -268,7 +268,7 @@ namespace web_gui_cyretix.Pages.GUI
             c.command = "setQuat";
             System.IO.MemoryStream writer = new System.IO.MemoryStream();
             Serializer.Serialize<DeviceImuCommand>(writer, c);
-            ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.DATA, writer.ToArray());
+            ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.IMU, writer.ToArray());
         }
 
         public void sendSetMag()
@@ -277,7 +277,7 @@ namespace web_gui_cyretix.Pages.GUI
             c.command = "setMag";
             System.IO.MemoryStream writer = new System.IO.MemoryStream();
             Serializer.Serialize<DeviceImuCommand>(writer, c);
-            ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.DATA, writer.ToArray());
+            ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.IMU, writer.ToArray());
         }
 
         /// <summary>
@@ -767,7 +767,7 @@ namespace web_gui_cyretix.Pages.GUI
             ops.Scales.Y.Title = new ChartScaleTitle();
             ops.Scales.X.Title = new ChartScaleTitle();
             ops.Scales.Y.Title.Display = true;
-            ops.Scales.Y.Title.Text = "Rotation (rad)";
+            ops.Scales.Y.Title.Text = "Rotation (deg)";
             ops.Scales.X.Title.Display = true;
             ops.Scales.X.Title.Text = "Time (s)";
 

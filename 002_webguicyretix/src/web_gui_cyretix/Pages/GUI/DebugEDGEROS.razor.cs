@@ -4,14 +4,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using OliveAPI;
-using protoc;
 using System;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using static Common.ClientStatics;
-using static Common.Statics;
 
 namespace web_gui_cyretix.Pages.GUI
 {

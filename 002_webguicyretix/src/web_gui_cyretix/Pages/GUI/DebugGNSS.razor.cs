@@ -208,7 +208,7 @@ namespace web_gui_cyretix.Pages.GUI
         }
 
         /// <summary>
-        /// Handles ClientStatics.OnDataUpdatedGPS. The event can be raised outside the renderer's
+        /// Handles ClientStatics.OnDataUpdatedGNX. The event can be raised outside the renderer's
         /// context, so re-rendering goes through InvokeAsync.
         /// </summary>
         private void onDataUpdate()
@@ -219,23 +219,23 @@ namespace web_gui_cyretix.Pages.GUI
 
             render_counter = render_counter + 1;
             // On every second event the counter is reset and all fields are copied from
-            // ref_net.current_device_gnss_status.
+            // ref_net.current_device_gnx_status.
             if (render_counter == 2)
             {
                 render_counter = 0;
 
-                value_altitude = ClientStatics.ref_net.current_device_gnss_status.altitude;
-                value_time = ClientStatics.ref_net.current_device_gnss_status.time;
-                value_longitude = ClientStatics.ref_net.current_device_gnss_status.longitude;
-                value_latitude = ClientStatics.ref_net.current_device_gnss_status.latitude;
-                value_ortho_height = ClientStatics.ref_net.current_device_gnss_status.ortho_height;
-                value_geoid_height = ClientStatics.ref_net.current_device_gnss_status.geoid_height;
-                value_sat_count = ClientStatics.ref_net.current_device_gnss_status.sats;
-                value_speed = ClientStatics.ref_net.current_device_gnss_status.speed;
+                value_altitude = ClientStatics.ref_net.current_device_gnx_status.altitude;
+                value_time = ClientStatics.ref_net.current_device_gnx_status.time;
+                value_longitude = ClientStatics.ref_net.current_device_gnx_status.longitude;
+                value_latitude = ClientStatics.ref_net.current_device_gnx_status.latitude;
+                value_ortho_height = ClientStatics.ref_net.current_device_gnx_status.ortho_height;
+                value_geoid_height = ClientStatics.ref_net.current_device_gnx_status.geoid_height;
+                value_sat_count = ClientStatics.ref_net.current_device_gnx_status.sats;
+                value_speed = ClientStatics.ref_net.current_device_gnx_status.speed;
 
                 // Only the exact string "0" shows as fixed. Any other value, including an empty
                 // string, shows "Searching...".
-                if (ClientStatics.ref_net.current_device_gnss_status.status != "0")
+                if (ClientStatics.ref_net.current_device_gnx_status.status != "0")
                 {
                     value_status = "Searching...";
                 }
@@ -277,8 +277,8 @@ namespace web_gui_cyretix.Pages.GUI
 
                 // The handler is subscribed before the connection is awaited, so updates that
                 // arrive as soon as the socket opens are not lost.
-                ClientStatics.OnDataUpdatedGPS += onDataUpdate;
-                await connectWebsocketNetwork(DeviceType.Stepper);
+                ClientStatics.OnDataUpdatedGNX += onDataUpdate;
+                await connectWebsocketNetwork(DeviceType.GNX);
             }
         }
         /// <summary>
@@ -287,7 +287,7 @@ namespace web_gui_cyretix.Pages.GUI
         /// </summary>
         public async ValueTask DisposeAsync()
         {
-            ClientStatics.OnDataUpdatedGPS-= onDataUpdate;
+            ClientStatics.OnDataUpdatedGNX-= onDataUpdate;
             Dispose();
         }
 

@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using System.IO;
 using System.Security.Cryptography;
-using static Config.GuiCommandHandler;
 using Blazorise.Snackbar;
 using System.Linq.Expressions;
 using System.Security.Cryptography.X509Certificates;
@@ -24,7 +23,7 @@ namespace web_gui_cyretix.Pages.GUI
         [Inject]  private INotificationService NotificationService { get; set; }
         [Inject] private IJSRuntime JSRuntime  { get; set; }
 
-        private Timer main_timer = new Timer();
+        private System.Timers.Timer main_timer = new System.Timers.Timer();
         SnackbarStack snackbarStack;
 
         private int fusion_alpha = 50, fusion_beta = 60, fusion_sigma_x = 2, fusion_sigma_y = 2, fusion_sigma_z = 2;
@@ -452,7 +451,7 @@ namespace web_gui_cyretix.Pages.GUI
                 // The handler is subscribed before connecting, so the first IMU update after
                 // connecting reaches this page.
                 ClientStatics.OnDataUpdatedIMU += updateViz;
-                await ClientStatics.connectWebsocketNetwork(  DeviceType.Main );
+                await ClientStatics.connectWebsocketNetwork(  DeviceType.IMU );
                 // Waits half a second after connecting, then creates the 3D scene in the
                 // threejs_content element.
                 await Task.Delay( 500 );
@@ -487,7 +486,7 @@ namespace web_gui_cyretix.Pages.GUI
             ops.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
             ops.Scales.Y.Title.Display = true;
             // The axis title only labels the chart. Values are plotted exactly as they arrive.
-            ops.Scales.Y.Title.Text = "Rotation (rad)";
+            ops.Scales.Y.Title.Text = "Rotation (deg)";
             ops.Scales.X.Title.Display = true;
             ops.Scales.X.Title.Text = "Time (s)";
 

@@ -5,7 +5,6 @@ using System.Timers;
 using Common;
 using ProtoBuf;
 using Blazorise;
-using Common.N5G;
 using Blazorise.Snackbar;
 using Microsoft.JSInterop;
 

@@ -52,18 +52,18 @@ namespace web_gui_cyretix.Pages.GUI
             {
                 render_counter = 0;
 
-                value_altitude = ClientStatics.ref_net.current_device_gnss_status.altitude;
-                value_time = ClientStatics.ref_net.current_device_gnss_status.time;
-                value_longitude = ClientStatics.ref_net.current_device_gnss_status.longitude;
-                value_latitude = ClientStatics.ref_net.current_device_gnss_status.latitude;
-                value_ortho_height = ClientStatics.ref_net.current_device_gnss_status.ortho_height;
-                value_geoid_height = ClientStatics.ref_net.current_device_gnss_status.geoid_height;
-                value_sat_count = ClientStatics.ref_net.current_device_gnss_status.sats;
-                value_speed = ClientStatics.ref_net.current_device_gnss_status.speed;
+                value_altitude = ClientStatics.ref_net.current_device_gnx_status.altitude;
+                value_time = ClientStatics.ref_net.current_device_gnx_status.time;
+                value_longitude = ClientStatics.ref_net.current_device_gnx_status.longitude;
+                value_latitude = ClientStatics.ref_net.current_device_gnx_status.latitude;
+                value_ortho_height = ClientStatics.ref_net.current_device_gnx_status.ortho_height;
+                value_geoid_height = ClientStatics.ref_net.current_device_gnx_status.geoid_height;
+                value_sat_count = ClientStatics.ref_net.current_device_gnx_status.sats;
+                value_speed = ClientStatics.ref_net.current_device_gnx_status.speed;
 
                 // Only the exact string "0" shows as fixed. Any other value, including an empty
                 // one, shows "Searching...".
-                if (ClientStatics.ref_net.current_device_gnss_status.status != "0")
+                if (ClientStatics.ref_net.current_device_gnx_status.status != "0")
                 {
                     value_status = "Searching...";
                 }
@@ -105,8 +105,8 @@ namespace web_gui_cyretix.Pages.GUI
                 shutdownWebsocketNetwork();
                 shutdownWebsocketManagerNetwork();
 
-                ClientStatics.OnDataUpdatedGPS += onDataUpdate;
-                await connectWebsocketNetwork(DeviceType.Stepper);
+                ClientStatics.OnDataUpdatedGNX += onDataUpdate;
+                await connectWebsocketNetwork(DeviceType.GNX);
             }
         }
         /// <summary>
@@ -114,7 +114,7 @@ namespace web_gui_cyretix.Pages.GUI
         /// </summary>
         public async ValueTask DisposeAsync()
         {
-            ClientStatics.OnDataUpdatedGPS -= onDataUpdate;
+            ClientStatics.OnDataUpdatedGNX -= onDataUpdate;
         }
 
         protected override async Task OnInitializedAsync()
