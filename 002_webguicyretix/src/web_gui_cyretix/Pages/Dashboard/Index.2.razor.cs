@@ -284,6 +284,7 @@ namespace web_gui_cyretix.Pages.Dashboard
                         options.CloseButtonIcon = "Ok";
                         options.IntervalBeforeClose = 2000;
                     });
+                    return;
                 }
             }
 
@@ -620,9 +621,8 @@ namespace web_gui_cyretix.Pages.Dashboard
 
                 if (ClientStatics.ref_net_manager.current_device_manager_status.command_reply == "SAVECONFIGDONE")
                 {
-                    // A SAVECONFIGDONE reply is shown as the SAVEWIZARD message, so the same
-                    // handler runs for it.
-                    ShowWarningNotification("SAVEWIZARD");
+                    // The timer asks again, so the form shows what the device applied.
+                    this.inited = false;
                 }
                 else if (ClientStatics.ref_net_manager.current_device_manager_status.command_reply == "DCMRESETDONE")
                 {
