@@ -373,6 +373,8 @@ namespace web_gui_cyretix.Pages.Dashboard
                     server_new_device_type = DeviceType.SERVO2.ToString().ToLower();
 
                 SendWizard(server_new_device_type, ClientStatics.unix_timestamp);
+                // The timer asks for the status again, which shows the new type.
+                this.inited = false;
                 send_reply_manager = true;
             }
 
