@@ -133,6 +133,7 @@ test('Radar page: presence, vitals, charts and position follow the device; nobod
     assert.match(f[0], /^Someone/);
     assert(f.slice(1).every(v => /^-?\d/.test(v)), f);
     await moving(page, p => p.locator('.red-dot').getAttribute('style'));
+    await moving(page, p => p.locator('.progress-bar').innerText());   // activity
     await changed(page, inputs, f);
     assert.strictEqual((await charts(page)).flat().filter(Number.isFinite).length, 3);
     await page.waitForFunction(() => document.querySelector('input').value === 'Nobody here', null, { timeout: 40000 });
