@@ -99,9 +99,10 @@ async function gnssFollows(page, map) {
 test('GNSS pages /gnss and /debug_gnss: status, fields and map frame follow the device', async () => {
   // No device at first: the stand-in searches for its fix in the first 5 s after it starts.
   const { browser, page, errors } = await openGui('/debug_n5g');
-  await page.getByText('N5G GUI').waitFor();
-  const device = await startDevice('--device-type', 'gnx');
+  let device;
   try {
+    await page.getByText('N5G GUI').waitFor();
+    device = await startDevice('--device-type', 'gnx');
     const src = p => p.locator('iframe').getAttribute('src');
     await go(page, '/gnss');
     await page.waitForFunction(() => document.querySelector('input')?.value === 'Searching...');
@@ -114,7 +115,7 @@ test('GNSS pages /gnss and /debug_gnss: status, fields and map frame follow the 
     assert.deepStrictEqual(errors, []);
   } finally {
     await browser.close();
-    await device.stop();
+    await device?.stop();
   }
 });
 
