@@ -216,10 +216,6 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
     protected override void OnInitialized()
     {
         base.OnInitialized();
-        if (ClientStatics.debug_mode)
-            ClientStatics.device_ip = ClientStatics.device_debug_ip;
-        else
-            ClientStatics.device_ip = Config.Helper.RemoveLocalhostFromUrl(NavigationManager.BaseUri);
     }
 
     /// <summary>
