@@ -88,8 +88,8 @@ test('IMU calibration page: charts, calibration levels and commands, fusion mode
 // Fields: status, latitude, longitude, time, satellites, ortho and geoid height, altitude, speed.
 // The map follows the position while the box is ticked and stays when it is not.
 async function gnssFollows(page, map) {
+  await page.waitForFunction(() => document.querySelector('input')?.value === 'Fixed!', null, { timeout: 10000 });
   const f = await filled(page, 9);
-  assert.strictEqual(f[0], 'Fixed!');
   await changed(page, p => inputs(p).then(a => a.slice(1, 4)), f.slice(1, 4));
   await moving(page, map);
   await page.getByText('Update location on the map').click();
