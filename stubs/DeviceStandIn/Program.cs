@@ -189,30 +189,35 @@ static class Program
     /// <summary>A page where the device's terminal (4200) or notebook (8888) would be.</summary>
     static void Http(int port, string what)
     {
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        // a plain socket: HttpListener can fail to start while a connection is already waiting
+        var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, port);
         listener.Start();
         new Thread(() =>
         {
             while (true)
             {
-                var c = listener.GetContext();
+                using var client = listener.AcceptTcpClient();
                 try
                 {
-                    string path = c.Request.Url.AbsolutePath, query = c.Request.Url.Query.TrimStart('?');
-                    DevLog.Add(what, "info", $"{c.Request.HttpMethod} {path}{(query == "" ? "" : "?" + query)}");
+                    var stream = client.GetStream();
+                    var reader = new StreamReader(stream);
+                    // the request line "GET /path?query HTTP/1.1", then the headers up to an empty line
+                    var request = reader.ReadLine()?.Split(' ');
+                    if (request == null || request.Length < 2) continue;
+                    while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                    var url = new Uri("http://127.0.0.1" + request[1]);
+                    string path = url.AbsolutePath, query = url.Query.TrimStart('?');
+                    DevLog.Add(what, "info", $"{request[0]} {path}{(query == "" ? "" : "?" + query)}");
                     var html = $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Device {what} (stand-in)</title></head>" +
                         $"<body style=\"font-family:sans-serif;margin:2em\"><h2>Device {what}</h2>" +
                         $"<p>This page stands in for the device's {what} on port {port}; no {what} runs here.</p>" +
                         $"<p>Path: <code id=\"path\">{WebUtility.HtmlEncode(path)}</code></p>" +
                         $"<p>Query: <code id=\"query\">{WebUtility.HtmlEncode(query)}</code></p></body></html>";
                     var bytes = Encoding.UTF8.GetBytes(html);
-                    c.Response.ContentType = "text/html; charset=utf-8";
-                    c.Response.ContentLength64 = bytes.Length;
-                    c.Response.OutputStream.Write(bytes);
+                    stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Type: text/html; charset=utf-8\r\nContent-Length: {bytes.Length}\r\nConnection: close\r\n\r\n"));
+                    stream.Write(bytes);
                 }
                 catch (Exception e) { DevLog.Add(what, "error", e.Message); }
-                finally { try { c.Response.Close(); } catch { } }
             }
         }) { IsBackground = true }.Start();
     }
