@@ -2,6 +2,7 @@
 const { spawn } = require('node:child_process');
 const net = require('node:net');
 const path = require('node:path');
+const assert = require('node:assert');
 const { chromium } = require('playwright-core');
 
 const gui = 'http://127.0.0.1:5000';
@@ -44,4 +45,17 @@ async function openGui(route) {
   return { browser, page, errors };
 }
 
-module.exports = { gui, startDevice, openGui };
+// Runs body(page, device) on route against a stand-in started with args; no page error allowed.
+async function withGui(args, route, body) {
+  const device = await startDevice(...args);
+  const { browser, page, errors } = await openGui(route);
+  try {
+    await body(page, device);
+    assert.deepStrictEqual(errors, []);
+  } finally {
+    await browser.close();
+    await device.stop();
+  }
+}
+
+module.exports = { gui, startDevice, openGui, withGui };

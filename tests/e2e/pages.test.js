@@ -1,21 +1,8 @@
 const { test } = require('node:test');
 const assert = require('node:assert');
-const { startDevice, openGui } = require('./harness');
+const { withGui } = require('./harness');
 
-// Opens route against a stand-in started with args.
-async function open(args, route, body) {
-  const device = await startDevice(...args);
-  const { browser, page, errors } = await openGui(route);
-  try {
-    await body(page, device);
-    assert.deepStrictEqual(errors, []);
-  } finally {
-    await browser.close();
-    await device.stop();
-  }
-}
-
-test('log shows a spinner, then the device log coloured by tag', () => open(['--device-type', 'imu'], '/', async page => {
+test('log shows a spinner, then the device log coloured by tag', () => withGui(['--device-type', 'imu'], '/', async page => {
   await page.waitForFunction(() => [...document.querySelectorAll('input')].some(i => i.value.startsWith('Free:')), null, { timeout: 30000 });
   await page.getByRole('link', { name: 'Log' }).click();
   await page.locator('[role=status] .spinner-grow').first().waitFor();
@@ -28,7 +15,7 @@ test('log shows a spinner, then the device log coloured by tag', () => open(['--
   assert.ok((await page.locator('.list-group-item-success').allTextContents()).some(l => l.includes('] STATUS')));
 }));
 
-test('terminal, script and docs frame the device terminal, its notebook and the documentation', () => open([], '/', async (page, device) => {
+test('terminal, script and docs frame the device terminal, its notebook and the documentation', () => withGui([], '/', async (page, device) => {
   const frame = page.locator('iframe');
   await page.getByRole('link', { name: 'Terminal' }).click();
   assert.strictEqual(await frame.getAttribute('src'), 'http://127.0.0.1:4200/');
@@ -46,7 +33,7 @@ test('terminal, script and docs frame the device terminal, its notebook and the 
 }));
 
 for (const [type, panel, other] of [['imu', 'Magnetometer', 'Human Position'], ['radar', 'Human Position', 'Magnetometer']])
-  test(`/initdebug opens the ${type} panel for the ${type} type`, () => open(['--device-type', type], '/initdebug', async page => {
+  test(`/initdebug opens the ${type} panel for the ${type} type`, () => withGui(['--device-type', type], '/initdebug', async page => {
     await page.getByText(panel, { exact: true }).waitFor();
     assert.strictEqual(await page.getByText(other, { exact: true }).count(), 0);
   }));

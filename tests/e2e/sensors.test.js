@@ -1,19 +1,6 @@
 const { test } = require('node:test');
 const assert = require('node:assert');
-const { gui, startDevice, openGui } = require('./harness');
-
-// Runs body(page, device) on route with a fresh stand-in of the given type; no page error allowed.
-async function withGui(type, route, body) {
-  const device = await startDevice('--device-type', type);
-  const { browser, page, errors } = await openGui(route);
-  try {
-    await body(page, device);
-    assert.deepStrictEqual(errors, []);
-  } finally {
-    await browser.close();
-    await device.stop();
-  }
-}
+const { gui, startDevice, openGui, withGui } = require('./harness');
 
 const inputs = page => page.$$eval('input', a => a.map(i => i.value));
 const go = (page, route) => page.evaluate(r => Blazor.navigateTo(r), route);
@@ -54,10 +41,10 @@ async function imuMoves(page) {
 }
 
 test('IMU page: Euler, accelerometer, gyroscope and magnetometer charts and the 3D view follow the device', () =>
-  withGui('imu', '/debug_imu', imuMoves));
+  withGui(['--device-type', 'imu'], '/debug_imu', imuMoves));
 
 test('IMU calibration page: charts, calibration levels and commands, fusion mode change and reset', () =>
-  withGui('imu', '/debug_camera', async (page, device) => {
+  withGui(['--device-type', 'imu'], '/debug_camera', async (page, device) => {
     await imuMoves(page);
     const dots = 'Array.from(document.querySelectorAll(\'div[style*="border-radius: 50%"]\'), d => +d.style.backgroundColor.startsWith("rgb(118")).join("")';
     await page.waitForFunction(`${dots} === "000100100000"`);   // system, gyroscope, accelerometer, magnetometer
@@ -120,7 +107,7 @@ test('GNSS pages /gnss and /debug_gnss: status, fields and map frame follow the 
 });
 
 test('GNX page: fields follow the device and the map marker moves while the box is ticked', () =>
-  withGui('gnx', '/debug_gnx', async page => {
+  withGui(['--device-type', 'gnx'], '/debug_gnx', async page => {
     await page.locator('#map path').waitFor();
     for (let i = 0; i < 3; i++) await page.locator('.leaflet-control-zoom-in').click();   // to street level
     await page.waitForTimeout(1000);
@@ -128,7 +115,7 @@ test('GNX page: fields follow the device and the map marker moves while the box 
   }));
 
 test('Radar page: presence, vitals, charts and position follow the device; nobody there reads 0', () =>
-  withGui('radar', '/debug_radar', async page => {
+  withGui(['--device-type', 'radar'], '/debug_radar', async page => {
     // presence, x, y, z, heart rate, breath rate, distance
     const f = await filled(page, 7);
     assert.match(f[0], /^Someone/);
@@ -146,26 +133,26 @@ test('Radar page: presence, vitals, charts and position follow the device; nobod
 
 test('/initdebug servo, servo2 and sonar panels show the device values', async () => {
   const cells = p => p.$$eval('td', a => a.map(td => td.innerText));
-  await withGui('servo', '/initdebug', async page => {
+  await withGui(['--device-type', 'servo'], '/initdebug', async page => {
     await page.getByText('Servo Status').waitFor();
     assert(await page.getByText('fault_code').count());
     await page.getByText('id001').waitFor();
     await moving(page, cells);
   });
-  await withGui('servo2', '/initdebug', async page => {
+  await withGui(['--device-type', 'servo2'], '/initdebug', async page => {
     await page.getByText('Servo2 Status').waitFor();
     await page.getByText('id001').waitFor();
     await moving(page, cells);
     assert.strictEqual(await page.getByText('fault_code').count(), 0);
   });
-  await withGui('sonar', '/initdebug', async page => {
+  await withGui(['--device-type', 'sonar'], '/initdebug', async page => {
     await page.getByText('Sonar Status').waitFor();
     await page.waitForFunction(() => [...document.querySelectorAll('input')].map(i => i.value).join() === 'id001,base_link');
   });
 });
 
 test('/debug_n5g and /debug_edgeros show their headings and close the other links', () =>
-  withGui('imu', '/debug_imu', async (page, device) => {
+  withGui(['--device-type', 'imu'], '/debug_imu', async (page, device) => {
     const leave = async (service, to, heading) => {
       await go(page, to);
       await page.getByRole('heading', { name: heading }).waitFor();
