@@ -84,17 +84,24 @@ public class Check<TValue> : BaseComponent
     protected override void BuildRenderTree(RenderTreeBuilder b)
     {
         OpenElement(b, "div");
+        Input(b, "checkbox", null, Checked is true, Disabled, EventCallback.Factory.Create<ChangeEventArgs>(this, OnChange), ChildContent);
+        b.CloseElement();
+    }
+
+    /// <summary>A labelled check or radio input: the label holds the input and the content.</summary>
+    internal static void Input(RenderTreeBuilder b, string type, string name, bool isChecked, bool disabled, EventCallback<ChangeEventArgs> onchange, RenderFragment content)
+    {
         b.OpenElement(5, "label");
         b.AddAttribute(6, "class", "form-check-label");
         b.OpenElement(7, "input");
         b.AddAttribute(8, "class", "form-check-input");
-        b.AddAttribute(9, "type", "checkbox");
-        b.AddAttribute(10, "checked", Checked is true);
-        b.AddAttribute(11, "disabled", Disabled);
-        b.AddAttribute(12, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnChange));
+        b.AddAttribute(9, "type", type);
+        b.AddAttribute(10, "name", name);
+        b.AddAttribute(11, "checked", isChecked);
+        b.AddAttribute(12, "disabled", disabled);
+        b.AddAttribute(13, "onchange", onchange);
         b.CloseElement();
-        b.AddContent(13, ChildContent);
-        b.CloseElement();
+        b.AddContent(14, content);
         b.CloseElement();
     }
 
@@ -137,17 +144,8 @@ public class Radio<TValue> : BaseComponent
     protected override void BuildRenderTree(RenderTreeBuilder b)
     {
         OpenElement(b, "div");
-        b.OpenElement(5, "label");
-        b.AddAttribute(6, "class", "form-check-label");
-        b.OpenElement(7, "input");
-        b.AddAttribute(8, "class", "form-check-input");
-        b.AddAttribute(9, "type", "radio");
-        b.AddAttribute(10, "name", Group?.Name);
-        b.AddAttribute(11, "checked", Group != null && EqualityComparer<TValue>.Default.Equals(Group.CheckedValue, Value));
-        b.AddAttribute(12, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, () => Group.Select(Value)));
-        b.CloseElement();
-        b.AddContent(13, ChildContent);
-        b.CloseElement();
+        Check<TValue>.Input(b, "radio", Group?.Name, Group != null && EqualityComparer<TValue>.Default.Equals(Group.CheckedValue, Value), false,
+            EventCallback.Factory.Create<ChangeEventArgs>(this, () => Group.Select(Value)), ChildContent);
         b.CloseElement();
     }
 }
