@@ -60,8 +60,8 @@ namespace Common
       /// <summary>
       /// A call succeeds only if a response arrived, the transport completed and the status code is
       /// listed in valid_codes. Result holds the body deserialized as T, stored as object; callers
-      /// cast it using ResultType. A JSON error thrown by DeserializeObject is not caught here, so
-      /// in blocking calls it reaches the caller's catch.
+      /// cast it using ResultType. A body that DeserializeObject cannot read as T makes the call a
+      /// failure with the JSON error in Message, in blocking and async calls alike.
       /// </summary>
       private ProcessResult getResult<T>(IRestResponse response, string success_message, string failed_message, HttpStatusCode[] valid_codes)
       {
@@ -72,7 +72,17 @@ namespace Common
             this.delegateNewLog?.Invoke(success_message, LogType.INFO, section);
             pr.Success = true;
             pr.Message = "Done";
-            pr.Result = JsonConvert.DeserializeObject<T>(response.Content, this.jsonSettings);
+            try
+            {
+               pr.Result = JsonConvert.DeserializeObject<T>(response.Content, this.jsonSettings);
+            }
+            catch (Exception e)
+            {
+               string error = $"{failed_message}, error message: {e.Message}";
+               this.delegateNewLog?.Invoke(error, LogType.ERROR, section);
+               pr.Success = false;
+               pr.Message = error;
+            }
          }
          else
          {

@@ -94,6 +94,14 @@ namespace Common.Tests
             var (result, key) = await done.Task.WaitAsync(TimeSpan.FromSeconds(5));
             Assert.True(result.Success);
             Assert.Equal("k1", key);
+
+            // The body is an object, not a list: the async caller gets the same failure as a blocking one.
+            var rest = new DatabaseManagerREST(server.url);
+            var failed = new TaskCompletionSource<ProcessResult>();
+            Assert.Null(rest.getRESTALL<List<Item>>("/cars", true, (r, k) => failed.TrySetResult(r)));
+            var async_result = await failed.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.False(async_result.Success);
+            Assert.Equal(rest.getRESTALL<List<Item>>("/cars").Message, async_result.Message);
         }
 
         [Fact]
