@@ -286,11 +286,16 @@ namespace Common
          this.delegateNewLog?.Invoke("Getting items with query: " + query + " from main path: " + path, LogType.INFO, section);
          try
          {
-            // A null or empty query returns null with no request, no error log and no callback,
-            // even when is_async is true.
+            // A null or empty query is rejected before any request is sent.
             if (string.IsNullOrEmpty(query))
             {
-               return null;
+               pr.Message = "Invalid argument, query is empty";
+               if (is_async == true)
+               {
+                  callback?.Invoke(pr, key);
+                  return null;
+               }
+               return pr;
             }
             RestRequest request = null;
             var client = this.getClient(path + "?" + query, out request, Method.GET);

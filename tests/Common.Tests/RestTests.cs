@@ -114,7 +114,9 @@ namespace Common.Tests
             Assert.Null(rest.deleteRESTItem<Item>("/cars", "", true, (r, k) => callback = r));
             Assert.Equal("Invalid argument, id is null", callback.Message);
             Assert.False(rest.getRESTItemRPC<Item>("/cars", null).Success);
-            Assert.Null(rest.getRESTItemsQuery<Item>("/cars", ""));
+            Assert.Equal("Invalid argument, query is empty", rest.getRESTItemsQuery<Item>("/cars", "").Message);
+            Assert.Null(rest.getRESTItemsQuery<Item>("/cars", "", true, (r, k) => callback = r));
+            Assert.Equal("Invalid argument, query is empty", callback.Message);
             Assert.Empty(server.requests);
         }
 
