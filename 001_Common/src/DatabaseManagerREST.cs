@@ -174,9 +174,9 @@ namespace Common
          this.delegateNewLog?.Invoke("Getting item with id: " + id + " from main path: " + path, LogType.INFO, section);
          try
          {
-            // An empty id would turn the URL into the collection path followed by "/". It is
-            // rejected before any request is sent.
-            if(id == "")
+            // A null or empty id would turn the URL into the collection path followed by "/". It
+            // is rejected before any request is sent.
+            if(string.IsNullOrEmpty(id))
             {
                pr.Message = "Invalid argument, id is null";
                if(is_async == true)
@@ -519,7 +519,7 @@ namespace Common
          this.delegateNewLog?.Invoke("Deleting item with id: " + id + " from main path: " + path, LogType.INFO, this.section);
          try
          {
-            if (id == "")
+            if (string.IsNullOrEmpty(id))
             {
                pr.Message = "Invalid argument, id is null";
                if (is_async == true)

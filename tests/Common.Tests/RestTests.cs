@@ -111,6 +111,8 @@ namespace Common.Tests
             var rest = new DatabaseManagerREST(server.url);
             ProcessResult callback = null;
             Assert.False(rest.getRESTItem<Item>("/cars", "").Success);
+            Assert.False(rest.getRESTItem<Item>("/cars", null).Success);
+            Assert.False(rest.deleteRESTItem<Item>("/cars", null).Success);
             Assert.Null(rest.deleteRESTItem<Item>("/cars", "", true, (r, k) => callback = r));
             Assert.Equal("Invalid argument, id is null", callback.Message);
             Assert.False(rest.getRESTItemRPC<Item>("/cars", null).Success);
