@@ -411,6 +411,7 @@ namespace Common
          {
             RestRequest request = null;
             var client = new RestClient(path);
+            client.Timeout = this.time_out;
 
             request = new RestRequest(Method.POST);
             request.RequestFormat = DataFormat.Json;
