@@ -129,76 +129,76 @@ namespace Common
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_n5g_status = Serializer.Deserialize<DeviceN5GStatus>(stream);
-            this.OnDataUpdatedN5G();
+            this.OnDataUpdatedN5G?.Invoke();
         }
 
         private void Net_manager_radar_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_radar_status = Serializer.Deserialize<DeviceRadarStatus>(stream);
-            this.OnDataUpdatedRadar();
+            this.OnDataUpdatedRadar?.Invoke();
         }
 
         private void Net_manager_system_manager_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_manager_status = Serializer.Deserialize<DeviceManagerStatus>(stream);
-            this.OnDataUpdatedManager();
+            this.OnDataUpdatedManager?.Invoke();
         }
 
         private void Net_manager_sonar_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_sonar_status = Serializer.Deserialize<DeviceSonarStatus>(stream);
-            this.OnDataUpdatedSonar();
+            this.OnDataUpdatedSonar?.Invoke();
         }
 
         private void Net_manager_gnx_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_gnx_status = Serializer.Deserialize<DeviceGNXStatus>(stream);
-            this.OnDataUpdatedGNX();
+            this.OnDataUpdatedGNX?.Invoke();
         }
 
         private void Net_manager_imu_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_imu_status = Serializer.Deserialize<DeviceImuStatus>(stream);
-            this.OnDataUpdatedIMU();
+            this.OnDataUpdatedIMU?.Invoke();
         }
 
         private void Net_manager_camera_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_camera_status = Serializer.Deserialize<DeviceCameraStatus>(stream);
-            this.OnDataUpdatedCamera();
+            this.OnDataUpdatedCamera?.Invoke();
         }
 
         private void Net_manager_servo_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_servo_status = Serializer.Deserialize<DeviceServoStatus>(stream);
-            this.OnDataUpdatedServo();
+            this.OnDataUpdatedServo?.Invoke();
         }
 
         private void Net_manager_system_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_system_status = Serializer.Deserialize<DeviceSystemStatus>(stream);
-            this.OnDataUpdatedSystem();
+            this.OnDataUpdatedSystem?.Invoke();
         }
 
         private void Net_manager_camera_stream_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_camera_stream = Serializer.Deserialize<DeviceCameraStream>(stream);
-            this.OnDataUpdatedCamera();
+            this.OnDataUpdatedCamera?.Invoke();
         }
         private void Net_manager_ml_OnDataReceiveCallBack(byte[] buffer)
         {
             MemoryStream stream = new MemoryStream(buffer);
             this.current_device_ml_status = Serializer.Deserialize<DeviceMLStatus>(stream);
-            this.OnDataUpdatedML();
+            this.OnDataUpdatedML?.Invoke();
         }
         public async Task ConnectManager(String ip)
         {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Common;
 using ProtoBuf;
@@ -77,7 +78,9 @@ namespace Common.Tests
             }
             protected override void OnMessage(WebSocketSharp.MessageEventArgs e)
             {
-                command.TrySetResult(Serializer.Deserialize<DeviceImuCommand>(new MemoryStream(e.RawData)));
+                var cmd = Serializer.Deserialize<DeviceImuCommand>(new MemoryStream(e.RawData));
+                command.TrySetResult(cmd);
+                Send(ToBytes(cmd.new_status));
             }
         }
 
@@ -93,19 +96,22 @@ namespace Common.Tests
             try
             {
                 var gui = new WebSocketDataManager(DeviceType.IMU);
-                var updated = new TaskCompletionSource<bool>();
-                gui.OnDataUpdatedIMU += () => updated.TrySetResult(true);
                 await gui.Connect("127.0.0.1", DeviceType.IMU);
-                await updated.Task.WaitAsync(TimeSpan.FromSeconds(5));
+                // The first status arrives while nothing is subscribed; the stream goes on.
+                Assert.True(SpinWait.SpinUntil(() => gui.current_device_imu_status != null, 5000));
                 Assert.Equal("NDOF", gui.current_device_imu_status.operation_mode);
                 Assert.Equal(3, gui.current_device_imu_status.calib_mag);
                 Assert.Equal(1, gui.current_device_imu_status.orientation.w);
                 Assert.Equal(0.5, gui.current_device_imu_status.orientation_covariance[2]);
 
+                var updated = new TaskCompletionSource<bool>();
+                gui.OnDataUpdatedIMU += () => updated.TrySetResult(true);
                 await gui.Send(DeviceNetworkMode.IMU, ToBytes(new DeviceImuCommand { command = "setMode", new_status = new DeviceImuStatus { operation_mode = "IMU" } }));
                 var cmd = await ImuService.command.Task.WaitAsync(TimeSpan.FromSeconds(5));
                 Assert.Equal("setMode", cmd.command);
                 Assert.Equal("IMU", cmd.new_status.operation_mode);
+                await updated.Task.WaitAsync(TimeSpan.FromSeconds(5));
+                Assert.Equal("IMU", gui.current_device_imu_status.operation_mode);
                 gui.Disconnect();
             }
             finally
