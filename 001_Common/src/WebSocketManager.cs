@@ -63,9 +63,19 @@ namespace Common
             while (!loopToken.IsCancellationRequested)
             {
                 WebSocketReceiveResult result = await this.webSocket.ReceiveAsync(buffer, this.disposalTokenSource.Token);
+                int count = result.Count;
+                while (!result.EndOfMessage)
+                {
+                    result = await this.webSocket.ReceiveAsync(buffer.Slice(count), this.disposalTokenSource.Token);
+                    count += result.Count;
+                }
+                if (result.MessageType == WebSocketMessageType.Close)
+                {
+                    break;
+                }
 
-                var data = new byte[result.Count];
-                Array.Copy(buffer.Array, data, result.Count);
+                var data = new byte[count];
+                Array.Copy(buffer.Array, data, count);
 
                 //!  데이터 전송 
                 if (OnDataReceiveCallBack != null)

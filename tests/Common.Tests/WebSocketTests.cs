@@ -41,7 +41,7 @@ namespace Common.Tests
             WebSocketManagerServer.EventHandler handler = (target, cmd) =>
             {
                 received.TrySetResult(cmd);
-                target.send(new DeviceManagerStatus { command_reply = cmd.command + "DONE", device_log = { "imu,[info] ok" } });
+                target.send(new DeviceManagerStatus { command_reply = cmd.command + "DONE", device_log = { "imu,[info] ok", new string('x', 5000) } });
             };
             WebSocketManagerServer.OnMessageReceived += handler;
             try
@@ -57,7 +57,7 @@ namespace Common.Tests
                 Assert.Equal("base", cmd.new_status.ros_frame_id);
                 await updated.Task.WaitAsync(TimeSpan.FromSeconds(5));
                 Assert.Equal("SAVECONFIGDONE", gui.current_device_manager_status.command_reply);
-                Assert.Equal(new[] { "imu,[info] ok" }, gui.current_device_manager_status.device_log);
+                Assert.Equal(new[] { "imu,[info] ok", new string('x', 5000) }, gui.current_device_manager_status.device_log);  // sent in several frames
                 gui.DisconnectManager();
             }
             finally
@@ -111,6 +111,10 @@ namespace Common.Tests
                 Assert.Equal("setMode", cmd.command);
                 Assert.Equal("IMU", cmd.new_status.operation_mode);
                 await updated.Task.WaitAsync(TimeSpan.FromSeconds(5));
+                Assert.Equal("IMU", gui.current_device_imu_status.operation_mode);
+
+                server.Stop();  // its close is no status
+                await Task.Delay(500);
                 Assert.Equal("IMU", gui.current_device_imu_status.operation_mode);
                 gui.Disconnect();
             }
