@@ -744,12 +744,13 @@ namespace web_gui_cyretix.Pages.GUI
         }
 
         /// <summary>
-        /// Unsubscribes from IMU updates before removing the 3D scene, so no later update reaches
-        /// this page after disposal.
+        /// Unsubscribes from IMU updates and stops the timer before removing the 3D scene, so no
+        /// later update reaches this page after disposal.
         /// </summary>
         public async ValueTask DisposeAsync()
         {
             ClientStatics.OnDataUpdatedIMU -= updateViz;
+            Dispose();
             await JSRuntime.InvokeAsync<object>("removeScene");
         }
 

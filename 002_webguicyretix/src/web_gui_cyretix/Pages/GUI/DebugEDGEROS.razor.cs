@@ -119,6 +119,7 @@ namespace web_gui_cyretix.Pages.GUI
         /// <inheritdoc/>
         public async ValueTask DisposeAsync()
         {
+            Dispose();
         }
     }
 }

@@ -264,6 +264,7 @@ public class DebugGNX : ComponentBase, IDisposable, IAsyncDisposable
         // The event is static, so without this unsubscribe it would keep calling into a page that
         // has been left.
         ClientStatics.OnDataUpdatedGNX -= onDataUpdate;
+        Dispose();
     }
 
     protected override async Task OnInitializedAsync()

@@ -461,12 +461,13 @@ namespace web_gui_cyretix.Pages.GUI
         }
 
         /// <summary>
-        /// Unsubscribes first so no snapshot is taken after the page goes away, then removes the 3D
-        /// scene.
+        /// Unsubscribes first so no snapshot is taken after the page goes away, stops the timer, then
+        /// removes the 3D scene.
         /// </summary>
         public async ValueTask DisposeAsync()
         {
             ClientStatics.OnDataUpdatedIMU -= updateViz;
+            Dispose();
             await JSRuntime.InvokeAsync<object>( "removeScene" );
         }
 

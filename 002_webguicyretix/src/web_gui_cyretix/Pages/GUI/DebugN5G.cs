@@ -73,6 +73,7 @@ public partial class DebugN5G : ComponentBase, IDisposable, IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        Dispose();
     }
 
 

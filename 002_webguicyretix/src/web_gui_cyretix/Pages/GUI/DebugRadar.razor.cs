@@ -350,6 +350,7 @@ namespace web_gui_cyretix.Pages.GUI
             // Unsubscribing stops the static network event from holding on to this page after it
             // is gone.
             Common.ClientStatics.OnDataUpdatedRADAR -= updateViz;
+            Dispose();
         }
 
         //update visualization

@@ -110,11 +110,12 @@ namespace web_gui_cyretix.Pages.GUI
             }
         }
         /// <summary>
-        /// Only removes the event handler. The timer is stopped separately through Dispose.
+        /// Removes the event handler, then stops the timer through Dispose.
         /// </summary>
         public async ValueTask DisposeAsync()
         {
             ClientStatics.OnDataUpdatedGNX -= onDataUpdate;
+            Dispose();
         }
 
         protected override async Task OnInitializedAsync()
