@@ -3,6 +3,7 @@ using Common;
 using Microsoft.AspNetCore.Components;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Blazorise;
@@ -222,11 +223,11 @@ namespace web_gui_cyretix.Pages.Dashboard
 
                 if (isValidNameSpace && isValidFrameID && isValidDomainID && ip_status && ip_mask_status && ip_gateway_status && ip_ntp_server_status)
                 {
-                    // ShowConfirmMessage swallows its own exceptions, so success is reported even
-                    // when the user declines the reboot prompt.
+                    // A declined reboot prompt sends nothing and reports nothing.
                     if (message == "SAVECONFIGREBOOT")
                     {
-                        await ShowConfirmMessage(true);
+                        if (!await ShowConfirmMessage(true))
+                            return;
                     }
 
                     if (message == "SAVECONFIG")
@@ -407,11 +408,13 @@ namespace web_gui_cyretix.Pages.Dashboard
         }
 
         /// <summary>
-        /// Only unsubscribes from the manager event; the timer is stopped in Dispose.
+        /// Unsubscribes from the manager and system events, then stops the timer through Dispose.
         /// </summary>
         public async ValueTask DisposeAsync()
         {
             ClientStatics.OnDataManagerUpdated -= onUpdateDataManager;
+            ClientStatics.OnDataUpdatedSystem -= updateViz;
+            ((IDisposable)this).Dispose();
         }
 
         void IDisposable.Dispose()
@@ -601,8 +604,8 @@ namespace web_gui_cyretix.Pages.Dashboard
                 {
                     wizard = false;
                     ClientStatics.shutdownWebsocketNetwork();
-                    // This adds another handler on every STATUSDONE, so one reply can raise
-                    // updateViz more than once; viz_data_ready absorbs the repeats.
+                    // Removed first, so each STATUSDONE leaves one handler.
+                    ClientStatics.OnDataUpdatedSystem -= updateViz;
                     ClientStatics.OnDataUpdatedSystem += updateViz;
                     ClientStatics.connectWebsocketNetwork(DeviceType.SYSTEM);
 
@@ -693,14 +696,21 @@ namespace web_gui_cyretix.Pages.Dashboard
                     lineChartMemory.AddLabels(second);
                     lineChartNetwork.AddLabels(second);
 
-                    // double.Parse has no guard here, so a non-numeric value throws out of the
-                    // timer handler before viz_data_ready is reset.
-                    lineChartProcessor.AddData(0, double.Parse(gui_device_system_status.device_cpu_usage_1));
-                    lineChartMemory.AddData(0, double.Parse(gui_device_system_status.device_memory_usage));
+                    // The device sends a dot as decimal separator, whatever the browser's culture.
+                    // A value that fails to parse is skipped, so viz_data_ready is still reset below.
+                    try
+                    {
+                        lineChartProcessor.AddData(0, double.Parse(gui_device_system_status.device_cpu_usage_1, CultureInfo.InvariantCulture));
+                        lineChartMemory.AddData(0, double.Parse(gui_device_system_status.device_memory_usage, CultureInfo.InvariantCulture));
 
-                    // Raw rx/tx are divided by 1000; for example 250000 becomes 250 on the chart.
-                    lineChartNetwork.AddData(0, double.Parse(gui_device_system_status.network_rx) / 1000); // kbps
-                    lineChartNetwork.AddData(1, double.Parse(gui_device_system_status.network_tx) / 1000); // kbps
+                        // Raw rx/tx are divided by 1000; for example 250000 becomes 250 on the chart.
+                        lineChartNetwork.AddData(0, double.Parse(gui_device_system_status.network_rx, CultureInfo.InvariantCulture) / 1000); // kbps
+                        lineChartNetwork.AddData(1, double.Parse(gui_device_system_status.network_tx, CultureInfo.InvariantCulture) / 1000); // kbps
+                    }
+                    catch
+                    {
+
+                    }
 
 
                     // Once more than max_history samples exist, the oldest label and the oldest
@@ -749,14 +759,14 @@ namespace web_gui_cyretix.Pages.Dashboard
 
         /// <summary>
         /// The reboot path sends the config only after the user confirms inside ContinueWith. The
-        /// non-reboot path sends without asking.
+        /// non-reboot path sends without asking. False when the user declines or the prompt fails.
         /// </summary>
-        public async System.Threading.Tasks.Task ShowConfirmMessage(bool reboot)
+        public async System.Threading.Tasks.Task<bool> ShowConfirmMessage(bool reboot)
         {
             try
             {
                 if (reboot)
-                    await MessageService.Confirm("Your device must be restarted to apply these settings [Configuration]. This will take a minute to reboot the device. Do you want to continue? ", "Confirmation")
+                    return await MessageService.Confirm("Your device must be restarted to apply these settings [Configuration]. This will take a minute to reboot the device. Do you want to continue? ", "Confirmation")
                    .ContinueWith(x =>
                    {
                        if (x.Result)
@@ -765,14 +775,16 @@ namespace web_gui_cyretix.Pages.Dashboard
                             showResetWaitModal();
                             
                        }
+                       return x.Result;
                    });
                 else
                     SendConfig(false);
             }
             catch
             {
-
+                return false;
             }
+            return true;
         }
 
         public async System.Threading.Tasks.Task ShowConfirmMessageGeneral()
