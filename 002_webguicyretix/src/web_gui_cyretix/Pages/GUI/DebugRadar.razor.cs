@@ -444,9 +444,9 @@ namespace web_gui_cyretix.Pages.GUI
                     value_breath_wave[ 3 ] = gui_device_radar_status.breath_wave_4;
                     value_breath_wave[ 4 ] = gui_device_radar_status.breath_wave_5;
 
-                    // human_distance is in metres and is parsed with the current culture. It is
-                    // scaled to cm for both the readout and the distance chart.
-                    dist_temp = float.Parse( gui_device_radar_status.human_distance );
+                    // human_distance is in metres, with a dot as decimal separator. It is scaled
+                    // to cm for both the readout and the distance chart.
+                    dist_temp = float.Parse( gui_device_radar_status.human_distance, System.Globalization.CultureInfo.InvariantCulture );
                     dist_temp *= 100;
                     value_human_distance = dist_temp.ToString( "N0" ) + " cm";
                     
