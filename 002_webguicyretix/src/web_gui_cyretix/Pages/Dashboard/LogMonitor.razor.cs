@@ -90,8 +90,8 @@ namespace web_gui_cyretix.Pages.Dashboard
             {
                 if (ClientStatics.ref_net_manager.current_device_manager_status.device_log != null)
                 {
-                    // Messages are only ever appended, so every update adds the whole log again
-                    // below the previous copy.
+                    // Each update carries the whole log, so it replaces the previous copy.
+                    messages.Clear();
                     foreach (string s in ClientStatics.ref_net_manager.current_device_manager_status.device_log)
                     {
                         string[] log_data = s.Split(',');
