@@ -71,7 +71,7 @@ namespace web_gui_cyretix.Components.ML
                 Category = "recordings",
                 ToDelete = selectedItems
             };
-            OnDelete.InvokeAsync(items);
+            await OnDelete.InvokeAsync(items);
         }
 
         private async void GoToNext()
@@ -97,6 +97,8 @@ namespace web_gui_cyretix.Components.ML
             // binds to the string.
             selectedStep++; 
             selectedStepValue = selectedStep.ToString();
+            // The validation above may have finished after the click's own render.
+            StateHasChanged();
         }
 
         private void GoToPrevious()

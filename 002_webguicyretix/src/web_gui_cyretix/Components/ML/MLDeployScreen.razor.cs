@@ -63,9 +63,9 @@ namespace web_gui_cyretix.Components.ML
 
         protected override void OnParametersSet()
         {
-            // Keep UI list in sync with available models
+            // Keep UI list in sync with available models; a model still listed keeps its tick
             models = availableModels
-                .Select(name => new ModelItem { Name = name })
+                .Select(name => new ModelItem { Name = name, IsSelected = models.Any(m => m.Name == name && m.IsSelected) })
                 .ToList();
 
             // Stop is only reported on the next parameter update, which the parent triggers after
@@ -108,7 +108,7 @@ namespace web_gui_cyretix.Components.ML
                 ToDelete = selectedPaths
             };
 
-            OnDelete.InvokeAsync(deletionItems);
+            await OnDelete.InvokeAsync(deletionItems);
         }
 
 
@@ -128,13 +128,14 @@ namespace web_gui_cyretix.Components.ML
 
             // filterThreshold holds validated text here, e.g. "0.5" becomes 0.5; only the first
             // selected name is sent because CanDeploy guarantees one.
-            OnDeploy.InvokeAsync((selectedPaths[0], double.Parse(filterThreshold)));
+            await OnDeploy.InvokeAsync((selectedPaths[0], double.Parse(filterThreshold)));
         }
 
         private async Task StopModel()
         {
             buttonStopPressed = true;
-            OnStopModel.InvokeAsync();
+            IsDeploying = false;
+            await OnStopModel.InvokeAsync();
         }
 
         private async Task ValidateDigitAsync(ValidatorEventArgs e, CancellationToken cancellationToken)

@@ -726,8 +726,8 @@ namespace web_gui_cyretix.Components.ML
             isModalVisible = false;
         }
         /// <summary>
-        /// Reopens at the first stage but leaves selectedModelType unchanged. Picking a different
-        /// use case replaces only selectedModel until a new type card is clicked.
+        /// Reopens at the first stage. Picking a use case clears selectedModelType until a type card
+        /// of that use case is clicked.
         /// </summary>
         void EditPrimary()
         {
@@ -765,6 +765,7 @@ namespace web_gui_cyretix.Components.ML
                 // User selected a model from first screen
                 showInitialCards = false;
                 selectedModel = title;
+                selectedModelType = "";
 
                 // Load secondary cards for this model
                 if (SecondaryCardMap.TryGetValue(title, out var next))
@@ -879,10 +880,8 @@ namespace web_gui_cyretix.Components.ML
                     DataSelection = boolColumns
                 };
 
-                // The callback is started without awaiting, so this method returns before the
-                // parent's handler finishes. Status text reaches the screen later through
-                // value_status.
-                OnTrainingStarted.InvokeAsync(trainData);
+                // Status text reaches the screen later through value_status.
+                await OnTrainingStarted.InvokeAsync(trainData);
             }
         }
 
