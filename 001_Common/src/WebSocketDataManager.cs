@@ -86,6 +86,8 @@ namespace Common
             {
                 net_manager_camera = new WebSocketManager(DeviceNetworkMode.CAMERA);
                 net_manager_camera.OnDataReceiveCallBack += Net_manager_camera_OnDataReceiveCallBack;
+                net_manager_camera_stream = new WebSocketManager(DeviceNetworkMode.CAMERASTREAM);
+                net_manager_camera_stream.OnDataReceiveCallBack += Net_manager_camera_stream_OnDataReceiveCallBack;
             }
             else if (device_type == DeviceType.SERVO)
             {
@@ -216,6 +218,7 @@ namespace Common
                 if (network_type == DeviceType.CAMERA)
                 {
                     await net_manager_camera.Connect(ip, WebSocketDataManager.device_port_camera_gui);
+                    await net_manager_camera_stream.Connect(ip, WebSocketDataManager.device_port_camera_stream);
                 }
                 if (network_type == DeviceType.SERVO)
                 {

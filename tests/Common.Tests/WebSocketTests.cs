@@ -123,5 +123,49 @@ namespace Common.Tests
                 server.Stop();
             }
         }
+
+        public class Silent : WebSocketBehavior { }
+
+        public class StreamService : WebSocketBehavior
+        {
+            public static TaskCompletionSource<byte[]> received;
+            protected override void OnOpen()
+            {
+                Send(ToBytes(new DeviceCameraStream { seq = 7 }));
+            }
+            protected override void OnMessage(WebSocketSharp.MessageEventArgs e)
+            {
+                received.TrySetResult(e.RawData);
+            }
+        }
+
+        [Fact]
+        public async Task CameraStreamHasItsOwnConnectionOnTheStreamPort()
+        {
+            WebSocketDataManager.device_port_camera_gui = FreePort().ToString();
+            var camera = new WebSocketServer("ws://127.0.0.1:" + WebSocketDataManager.device_port_camera_gui);
+            camera.AddWebSocketService<Silent>("/");
+            camera.Start();
+            WebSocketDataManager.device_port_camera_stream = FreePort().ToString();
+            var stream = new WebSocketServer("ws://127.0.0.1:" + WebSocketDataManager.device_port_camera_stream);
+            stream.AddWebSocketService<StreamService>("/");
+            stream.Start();
+            StreamService.received = new TaskCompletionSource<byte[]>();
+            try
+            {
+                var gui = new WebSocketDataManager(DeviceType.CAMERA);
+                await gui.Connect("127.0.0.1", DeviceType.CAMERA);
+                Assert.True(SpinWait.SpinUntil(() => gui.current_device_camera_stream?.seq == 7, 5000));
+                await gui.Send(DeviceNetworkMode.CAMERASTREAM, new byte[] { 1, 2, 3 });
+                Assert.Equal(new byte[] { 1, 2, 3 }, await StreamService.received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+                gui.Disconnect();
+            }
+            finally
+            {
+                camera.Stop();
+                stream.Stop();
+            }
+        }
+
     }
 }
