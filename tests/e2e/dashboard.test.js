@@ -10,9 +10,9 @@ async function until(check, ms = 20000) {
 }
 
 // Opens the dashboard against a stand-in started with args and waits for the device's status.
-async function dashboard(args, body) {
+async function dashboard(args, body, options) {
   const device = await startDevice(...args);
-  const { browser, page, errors } = await openGui('/');
+  const { browser, page, errors } = await openGui('/', options);
   const field = label => page.locator('.row.mb-3', { has: page.getByText(label, { exact: true }) }).locator('input, select');
   const ui = {
     page, device, field,
@@ -33,6 +33,7 @@ async function dashboard(args, body) {
   }
 }
 
+// In a French browser: the device's figures keep their dot as decimal separator.
 test('dashboard fills its form from the device; info fields and charts update', () => dashboard(['--device-type', 'gnx', '--interface-type', 'e2'], async ({ page, field, values }) => {
   assert.deepStrictEqual(await values(), ['127.0.0.1', '255.0.0.0', '127.0.0.1', '127.0.0.1', 'NTP', 'id001', 'base_link', '0', 'rmw_fastrtps_cpp', 'humble']);
   assert.deepStrictEqual(await field('ROS 2 distro:').locator('option').allTextContents(), ['humble', 'iron', 'jazzy']);
@@ -42,13 +43,13 @@ test('dashboard fills its form from the device; info fields and charts update', 
   await until(async () => await field('Time:').inputValue() !== '');
   const time = await field('Time:').inputValue();
   assert.match(await field('Uptime:').inputValue(), /\d\d:\d\d:\d\d/);
-  assert.match(await field('Storage (GB):').inputValue(), /^Free: [\d.,]+, Used: [\d.,]+, All: [\d.,]+$/);
+  assert.match(await field('Storage (GB):').inputValue(), /^Free: [\d.,\s]+, Used: [\d.,\s]+, All: [\d.,\s]+$/);
   assert.match(await field('Memory (%):').inputValue(), /^\d/);
   const points = () => page.evaluate(() => [...document.querySelectorAll('canvas')].map(c => Chart.getChart(c).data.datasets.map(d => d.data.length)).flat());
   const before = await points();
   assert.strictEqual(before.length, 4);
   await until(async () => await field('Time:').inputValue() !== time && (await points()).every((n, i) => n > before[i]));
-}));
+}, { locale: 'fr-FR' }));
 
 test('save config sends the edited fields, which come back in the next status; invalid entries fail, naming each, and send nothing', () => dashboard(['--device-type', 'imu'], async ({ page, device, field, values, filled, click, toast }) => {
   const serial = await field('Serial number:').inputValue();

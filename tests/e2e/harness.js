@@ -31,13 +31,14 @@ async function startDevice(...args) {
   };
 }
 
-// Opens the GUI at route in a fresh headless chromium; only this machine is ever reached.
-async function openGui(route) {
+// Opens the GUI at route in a fresh headless chromium (options: the page's, e.g. locale); only this
+// machine is ever reached.
+async function openGui(route, options = {}) {
   const browser = await chromium.launch({
     executablePath: '/usr/bin/chromium',
     args: ['--no-sandbox', '--disable-gpu', '--disable-background-networking', '--disable-component-update', '--disable-sync'],
   });
-  const page = await browser.newPage();
+  const page = await browser.newPage(options);
   const errors = [];
   page.on('pageerror', error => errors.push(error));
   await page.route(url => url.hostname !== '127.0.0.1', request => request.abort());
