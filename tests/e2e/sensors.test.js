@@ -84,11 +84,12 @@ async function gnssFollows(page, map) {
 }
 
 test('GNSS pages /gnss and /debug_gnss: status, fields and map frame follow the device', async () => {
-  // No device at first: the stand-in searches for its fix in the first 5 s after it starts.
-  const { browser, page, errors } = await openGui('/debug_n5g');
+  // No device at first: the GNX page still draws its map, and the app goes on. The stand-in
+  // searches for its fix in the first 5 s after it starts.
+  const { browser, page, errors } = await openGui('/debug_gnx');
   let device;
   try {
-    await page.getByText('N5G GUI').waitFor();
+    await page.locator('#map path').waitFor();
     device = await startDevice('--device-type', 'gnx');
     const src = p => p.locator('iframe').getAttribute('src');
     await go(page, '/gnss');

@@ -45,7 +45,8 @@ namespace Common
         }
 
         /// <summary>
-        /// Every event of the data manager is forwarded, since it raises them with no null check.
+        /// A device that does not answer leaves the page without data: the pages await this in
+        /// async void handlers, where an exception would end the app.
         /// </summary>
         public static async Task connectWebsocketNetwork(DeviceType type)
         {
@@ -57,9 +58,13 @@ namespace Common
             ref_net.OnDataUpdatedML += () => OnDataUpdatedML?.Invoke();
             ref_net.OnDataUpdatedServo += () => OnDataUpdatedServo?.Invoke();
             ref_net.OnDataUpdatedSonar += () => OnDataUpdatedSonar?.Invoke();
-            ref_net.OnDataUpdatedCamera += () => { };
-            ref_net.OnDataUpdatedN5G += () => { };
-            await ref_net.Connect(device_ip, type);
+            try
+            {
+                await ref_net.Connect(device_ip, type);
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
         public static void shutdownWebsocketNetwork()

@@ -233,8 +233,8 @@ public class DebugGNX : ComponentBase, IDisposable, IAsyncDisposable
 
     /// <summary>
     /// Setup waits for the first render so the "map" div already exists when the map script runs.
-    /// Because the method is async void, exceptions thrown after an await are not caught by the
-    /// caller.
+    /// Because the method is async void, nothing observes its exceptions, so the awaited calls
+    /// are caught here: one left unobserved would end the app.
     /// </summary>
     protected override async void OnAfterRender(bool firstRender)
     {
@@ -250,12 +250,18 @@ public class DebugGNX : ComponentBase, IDisposable, IAsyncDisposable
             // DisposeAsync removes.
             ClientStatics.OnDataUpdatedGNX += onDataUpdate;
 
-            // The map is initialised at 0, 0 only after this connection attempt finishes. Updates
-            // arriving earlier may call updateMap before the map exists.
-            await ClientStatics.connectWebsocketNetwork(DeviceType.GNX);
+            try
+            {
+                // The map is initialised at 0, 0 only after this connection attempt finishes.
+                // Updates arriving earlier may call updateMap before the map exists.
+                await ClientStatics.connectWebsocketNetwork(DeviceType.GNX);
 
-            // Initialize map
-            await JSRuntime.InvokeVoidAsync("initializeMap", 0, 0);
+                // Initialize map
+                await JSRuntime.InvokeVoidAsync("initializeMap", 0, 0);
+            }
+            catch
+            {
+            }
         }
     }
 
