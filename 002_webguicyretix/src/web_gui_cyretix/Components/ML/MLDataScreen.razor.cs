@@ -115,7 +115,7 @@ namespace web_gui_cyretix.Components.ML
             selectedStepValue = selectedStep.ToString();
         }
 
-        private void startRecording()
+        private async Task startRecording()
         {
             recordButtonPressed = true;
             // The same button toggles start and stop; the label flips on each press and the
@@ -150,7 +150,7 @@ namespace web_gui_cyretix.Components.ML
                 Topics = topicDict,
                 RecordingName = value_recording_name
             };
-            OnRecordingStarted.InvokeAsync(recordingCommand);
+            await OnRecordingStarted.InvokeAsync(recordingCommand);
         }
     }
 }

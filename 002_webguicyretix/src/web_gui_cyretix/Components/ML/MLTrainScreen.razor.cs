@@ -785,13 +785,13 @@ namespace web_gui_cyretix.Components.ML
         }
 
         /// <summary>
-        /// Stores the choice and notifies the parent without awaiting. The parent is expected to
-        /// send back that recording's columns, which then pass through OnParametersSet.
+        /// Stores the choice and notifies the parent. The parent is expected to send back that
+        /// recording's columns, which then pass through OnParametersSet.
         /// </summary>
         private async Task OnRecordingChanged(string dataset)
         {
             selectedRecording = dataset;
-            DatasetSelected.InvokeAsync(dataset);
+            await DatasetSelected.InvokeAsync(dataset);
         }
         private bool isModalVisible = false;
 
