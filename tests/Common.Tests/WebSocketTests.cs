@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Common;
@@ -126,19 +127,6 @@ namespace Common.Tests
 
         public class Silent : WebSocketBehavior { }
 
-        public class StreamService : WebSocketBehavior
-        {
-            public static TaskCompletionSource<byte[]> received;
-            protected override void OnOpen()
-            {
-                Send(ToBytes(new DeviceCameraStream { seq = 7 }));
-            }
-            protected override void OnMessage(WebSocketSharp.MessageEventArgs e)
-            {
-                received.TrySetResult(e.RawData);
-            }
-        }
-
         [Fact]
         public async Task CameraStreamHasItsOwnConnectionOnTheStreamPort()
         {
@@ -146,24 +134,31 @@ namespace Common.Tests
             var camera = new WebSocketServer("ws://127.0.0.1:" + WebSocketDataManager.device_port_camera_gui);
             camera.AddWebSocketService<Silent>("/");
             camera.Start();
+            // .NET's listener: websocket-sharp drops a session whose first message comes while it still opens it.
             WebSocketDataManager.device_port_camera_stream = FreePort().ToString();
-            var stream = new WebSocketServer("ws://127.0.0.1:" + WebSocketDataManager.device_port_camera_stream);
-            stream.AddWebSocketService<StreamService>("/");
+            var stream = new HttpListener();
+            stream.Prefixes.Add("http://127.0.0.1:" + WebSocketDataManager.device_port_camera_stream + "/");
             stream.Start();
-            StreamService.received = new TaskCompletionSource<byte[]>();
+            var received = Task.Run(async () =>
+            {
+                var socket = (await (await stream.GetContextAsync()).AcceptWebSocketAsync(null)).WebSocket;
+                await socket.SendAsync(ToBytes(new DeviceCameraStream { seq = 7 }), WebSocketMessageType.Binary, true, CancellationToken.None);
+                var buffer = new byte[16];
+                return buffer[..(await socket.ReceiveAsync(buffer, CancellationToken.None)).Count];
+            });
             try
             {
                 var gui = new WebSocketDataManager(DeviceType.CAMERA);
                 await gui.Connect("127.0.0.1", DeviceType.CAMERA);
                 Assert.True(SpinWait.SpinUntil(() => gui.current_device_camera_stream?.seq == 7, 5000));
                 await gui.Send(DeviceNetworkMode.CAMERASTREAM, new byte[] { 1, 2, 3 });
-                Assert.Equal(new byte[] { 1, 2, 3 }, await StreamService.received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+                Assert.Equal(new byte[] { 1, 2, 3 }, await received.WaitAsync(TimeSpan.FromSeconds(5)));
                 gui.Disconnect();
             }
             finally
             {
                 camera.Stop();
-                stream.Stop();
+                stream.Close();
             }
         }
 
