@@ -252,7 +252,7 @@ namespace Common
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
         public async Task sendManager(byte[] buffer)

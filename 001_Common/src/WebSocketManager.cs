@@ -46,6 +46,7 @@ namespace Common
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 

@@ -162,5 +162,13 @@ namespace Common.Tests
             }
         }
 
+        [Fact]
+        public async Task ConnectFailuresReachTheCaller()
+        {
+            WebSocketDataManager.device_port_imu_gui = FreePort().ToString();  // nothing listens there
+            await Assert.ThrowsAnyAsync<Exception>(() => new WebSocketDataManager(DeviceType.IMU).Connect("127.0.0.1", DeviceType.IMU));
+            // a manager made for IMU has no GNX connection
+            await Assert.ThrowsAnyAsync<Exception>(() => new WebSocketDataManager(DeviceType.IMU).Connect("127.0.0.1", DeviceType.GNX));
+        }
     }
 }
