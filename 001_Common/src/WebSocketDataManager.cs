@@ -307,7 +307,7 @@ namespace Common
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
