@@ -34,7 +34,7 @@ namespace Common
         }
         public async Task Connect(String ip, String port)
         {
-            url = url + ip + ":" + port;
+            url = "ws://" + ip + ":" + port;
 
             try
             {
