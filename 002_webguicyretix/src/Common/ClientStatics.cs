@@ -78,7 +78,7 @@ namespace Common
         }
 
         /// <summary>
-        /// A send while the socket is not open fails quietly, as WebSocketDataManager.Send does.
+        /// A send while the socket is not open fails quietly here; WebSocketDataManager.Send throws.
         /// </summary>
         public static async Task sendWebsocketNetwork(DeviceNetworkMode mode, byte[] buffer)
         {
