@@ -8,7 +8,7 @@ command -v chromium >/dev/null || { apt-get update -qq && DEBIAN_FRONTEND=nonint
 dotnet build cyretix.slnx
 dotnet test cyretix.slnx --no-build
 
-setsid dotnet run --no-build --project 002_webguicyretix/src/web_gui_cyretix -- --urls http://127.0.0.1:5000 > /tmp/cyretix-gui.log 2>&1 &
+setsid dotnet run --no-build --project webguicyretix/src/web_gui_cyretix -- --urls http://127.0.0.1:5000 > /tmp/cyretix-gui.log 2>&1 &
 gui=$!
 trap 'kill -- -$gui 2>/dev/null || true' EXIT
 until (exec 3<>/dev/tcp/127.0.0.1/5000) 2>/dev/null; do
