@@ -125,7 +125,7 @@ namespace web_gui_cyretix.Pages.GUI
             }
         }
 
-        public async Task ask1()
+        public async Task askSetBias()
         {
             try
             {
@@ -145,7 +145,7 @@ namespace web_gui_cyretix.Pages.GUI
             }
         }
 
-        public async Task ask2()
+        public async Task askSetQuat()
         {
             try
             {
@@ -163,7 +163,7 @@ namespace web_gui_cyretix.Pages.GUI
             }
         }
 
-        public async Task ask3()
+        public async Task askSetMag()
         {
             try
             {
@@ -201,7 +201,7 @@ namespace web_gui_cyretix.Pages.GUI
         /// Confirms a fusion mode change. On acceptance it sends the currently selected mode and
         /// then starts the 10 s reset wait, because the device restarts to apply the mode.
         /// </summary>
-        public async Task ask4()
+        public async Task askOperationMode()
         {
             try
             {
@@ -290,18 +290,18 @@ namespace web_gui_cyretix.Pages.GUI
 			if(message=="calib_bias"){enable=true;
                 // The confirmation is not awaited, so the snackbar appears while the dialog is
                 // still open.
-                this.ask1();
+                this.askSetBias();
 			}
 			else if(message=="calib_quaternion"){enable=true;
-					this.ask2();
+					this.askSetQuat();
 
 			}
 			else if(message=="calib_magnetic"){enable=true;
-					this.ask3();
+					this.askSetMag();
 
 			}
 			else if(message=="mode"){enable=true;
-                this.ask4();
+                this.askOperationMode();
 			}
 
 			if(enable==true){
