@@ -81,10 +81,9 @@ namespace web_gui_cyretix.Components.ML
                                 // The icon colour is set inline on each entry, so changing the
                                 // accent means editing all five entries.
                                 __builder6.AddAttribute(27, "Style", " color: #76b900");
-                                // This icon is chosen by a numeric enum value rather than a named
-                                // icon. It is passed as object because IconName accepts several
+                                // The icon is passed as object because IconName accepts several
                                 // icon forms.
-                                __builder6.AddAttribute(28, "IconName", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>((object)(global::Blazorise.IconName)80));
+                                __builder6.AddAttribute(28, "IconName", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>((object)global::Blazorise.IconName.Dashboard));
                                 __builder6.CloseComponent();
                                 __builder6.AddMarkupContent(29, "\n                    Dashboard\n                ");
                             }
