@@ -175,19 +175,19 @@ namespace web_gui_cyretix.Pages.Dashboard
             ClientStatics.connectWebsocketManagerNetwork();
         }
 
-        private void OnSelectedValueChanged3(string newValue)
+        private void OnTimeSyncModeChanged(string newValue)
         {
             value_new_time_sync_mode = newValue;
             StateHasChanged();
         }
 
-        private void OnSelectedValueChanged(string newValue)
+        private void OnDdsModeChanged(string newValue)
         {
             value_dds_mode = newValue;
             StateHasChanged();
         }
 
-        private void OnSelectedValueChanged2(string newValue)
+        private void OnRos2DistroChanged(string newValue)
         {
             value_ros2_distro = newValue;
             StateHasChanged();
