@@ -78,14 +78,14 @@ namespace web_gui_cyretix.Pages.GUI
         };
 
         List<string> data_times = new List<string>();
-        LineChart<double> lineChart1;
-        LineChart<double> lineChart2;
-        LineChart<double> lineChart3;
-        LineChart<double> lineChart4;
-        LineChartOptions ops = new LineChartOptions();
-        LineChartOptions ops1 = new LineChartOptions();
-        LineChartOptions ops2 = new LineChartOptions();
-        LineChartOptions ops3 = new LineChartOptions();
+        LineChart<double> lineChartEuler;
+        LineChart<double> lineChartAcc;
+        LineChart<double> lineChartGyro;
+        LineChart<double> lineChartMag;
+        LineChartOptions opsEuler = new LineChartOptions();
+        LineChartOptions opsAcc = new LineChartOptions();
+        LineChartOptions opsGyro = new LineChartOptions();
+        LineChartOptions opsMag = new LineChartOptions();
 
         private List<string> messages = new List<string>();
         bool first_time_imu = true;
@@ -338,39 +338,39 @@ namespace web_gui_cyretix.Pages.GUI
 
             if (firstRender)
             {
-                await HandleRedraw1();
-                await HandleRedraw2();
-                await HandleRedraw3();
-                await HandleRedraw4();
+                await HandleRedrawEuler();
+                await HandleRedrawAcc();
+                await HandleRedrawGyro();
+                await HandleRedrawMag();
             }
         }
 
-        private async Task HandleRedraw1()
+        private async Task HandleRedrawEuler()
         {
-            await lineChart1.Clear();
-            await lineChart1.SetOptions(ops);
-            await lineChart1.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDatasetEuler(0), GetLineChartDatasetEuler(1), GetLineChartDatasetEuler(2));
+            await lineChartEuler.Clear();
+            await lineChartEuler.SetOptions(opsEuler);
+            await lineChartEuler.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDatasetEuler(0), GetLineChartDatasetEuler(1), GetLineChartDatasetEuler(2));
         }
 
-        private async Task HandleRedraw2()
+        private async Task HandleRedrawAcc()
         {
-            await lineChart2.Clear();
-            await lineChart2.SetOptions(ops1);
-            await lineChart2.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDatasetAcc(0), GetLineChartDatasetAcc(1), GetLineChartDatasetAcc(2));
+            await lineChartAcc.Clear();
+            await lineChartAcc.SetOptions(opsAcc);
+            await lineChartAcc.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDatasetAcc(0), GetLineChartDatasetAcc(1), GetLineChartDatasetAcc(2));
         }
 
-        private async Task HandleRedraw3()
+        private async Task HandleRedrawGyro()
         {
-            await lineChart3.Clear();
-            await lineChart3.SetOptions(ops2);
-            await lineChart3.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDatasetGyro(0), GetLineChartDatasetGyro(1), GetLineChartDatasetGyro(2));
+            await lineChartGyro.Clear();
+            await lineChartGyro.SetOptions(opsGyro);
+            await lineChartGyro.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDatasetGyro(0), GetLineChartDatasetGyro(1), GetLineChartDatasetGyro(2));
         }
 
-        private async Task HandleRedraw4()
+        private async Task HandleRedrawMag()
         {
-            await lineChart4.Clear();
-            await lineChart4.SetOptions(ops3);
-            await lineChart4.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDatasetMag(0), GetLineChartDatasetMag(1), GetLineChartDatasetMag(2));
+            await lineChartMag.Clear();
+            await lineChartMag.SetOptions(opsMag);
+            await lineChartMag.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDatasetMag(0), GetLineChartDatasetMag(1), GetLineChartDatasetMag(2));
         }
 
         /// <summary>
@@ -631,60 +631,60 @@ namespace web_gui_cyretix.Pages.GUI
 				// Every chart gets one label and one point per series on each update. This keeps
 				// the label count and the data counts of all four charts equal, which ShiftLabel
 				// and ShiftData rely on.
-				lineChart1.AddLabels(time);
-				lineChart2.AddLabels(time);
-				lineChart3.AddLabels(time);
-				lineChart4.AddLabels(time);
+				lineChartEuler.AddLabels(time);
+				lineChartAcc.AddLabels(time);
+				lineChartGyro.AddLabels(time);
+				lineChartMag.AddLabels(time);
 
-                lineChart1.AddData(0, e.x);
-                lineChart1.AddData(1, e.y);
-                lineChart1.AddData(2, e.z);
+                lineChartEuler.AddData(0, e.x);
+                lineChartEuler.AddData(1, e.y);
+                lineChartEuler.AddData(2, e.z);
 
-                lineChart2.AddData(0, gui_device_imu_status.linear_acceleration.x);
-                lineChart2.AddData(1, gui_device_imu_status.linear_acceleration.y);
-                lineChart2.AddData(2, gui_device_imu_status.linear_acceleration.z);
+                lineChartAcc.AddData(0, gui_device_imu_status.linear_acceleration.x);
+                lineChartAcc.AddData(1, gui_device_imu_status.linear_acceleration.y);
+                lineChartAcc.AddData(2, gui_device_imu_status.linear_acceleration.z);
 
-                lineChart3.AddData(0, gui_device_imu_status.angular_velocity.x);
-                lineChart3.AddData(1, gui_device_imu_status.angular_velocity.y);
-                lineChart3.AddData(2, gui_device_imu_status.angular_velocity.z);
+                lineChartGyro.AddData(0, gui_device_imu_status.angular_velocity.x);
+                lineChartGyro.AddData(1, gui_device_imu_status.angular_velocity.y);
+                lineChartGyro.AddData(2, gui_device_imu_status.angular_velocity.z);
 
                 // The fourth chart plots the first three entries of orientation_covariance. The
                 // array must hold at least three values.
-                lineChart4.AddData(0, gui_device_imu_status.orientation_covariance[0]);
-                lineChart4.AddData(1, gui_device_imu_status.orientation_covariance[1]);
-                lineChart4.AddData(2, gui_device_imu_status.orientation_covariance[2]);
+                lineChartMag.AddData(0, gui_device_imu_status.orientation_covariance[0]);
+                lineChartMag.AddData(1, gui_device_imu_status.orientation_covariance[1]);
+                lineChartMag.AddData(2, gui_device_imu_status.orientation_covariance[2]);
 
                 // Points are appended first and trimmed after. data_count stops at 101, so the
                 // window grows to 101 points and then holds there: each later update adds one
                 // point and shifts one out.
                 if (data_count > dataLength)
                 {
-					lineChart1.ShiftLabel();
-					lineChart1.ShiftData(0);
-					lineChart1.ShiftData(1);
-					lineChart1.ShiftData(2);
-					lineChart2.ShiftLabel();
-					lineChart2.ShiftData(0);
-					lineChart2.ShiftData(1);
-					lineChart2.ShiftData(2);
-					lineChart3.ShiftLabel();
-					lineChart3.ShiftData(0);
-					lineChart3.ShiftData(1);
-					lineChart3.ShiftData(2);
-					lineChart4.ShiftLabel();
-					lineChart4.ShiftData(0);
-					lineChart4.ShiftData(1);
-					lineChart4.ShiftData(2);
+					lineChartEuler.ShiftLabel();
+					lineChartEuler.ShiftData(0);
+					lineChartEuler.ShiftData(1);
+					lineChartEuler.ShiftData(2);
+					lineChartAcc.ShiftLabel();
+					lineChartAcc.ShiftData(0);
+					lineChartAcc.ShiftData(1);
+					lineChartAcc.ShiftData(2);
+					lineChartGyro.ShiftLabel();
+					lineChartGyro.ShiftData(0);
+					lineChartGyro.ShiftData(1);
+					lineChartGyro.ShiftData(2);
+					lineChartMag.ShiftLabel();
+					lineChartMag.ShiftData(0);
+					lineChartMag.ShiftData(1);
+					lineChartMag.ShiftData(2);
                 }
                 else
                 {
                     data_count += 1;
                 }
 
-                lineChart1.Update();
-                lineChart2.Update();
-                lineChart3.Update();
-                lineChart4.Update();
+                lineChartEuler.Update();
+                lineChartAcc.Update();
+                lineChartGyro.Update();
+                lineChartMag.Update();
 
                 value_calib_sys = gui_device_imu_status.calib_sys;
                 value_calib_gyro = gui_device_imu_status.calib_gyro;
@@ -760,53 +760,53 @@ namespace web_gui_cyretix.Pages.GUI
         {
             // Animation duration 0 lets each 30 ms update redraw immediately, instead of starting
             // an animation that the next update would cut off.
-            ops.Animation = new ChartAnimation();
-            ops.Animation.Duration = 0;
-            ops.Scales = new ChartScales();
-            ops.Scales.Y = new ChartAxis();
-            ops.Scales.X = new ChartAxis();
-            ops.Scales.Y.Title = new ChartScaleTitle();
-            ops.Scales.X.Title = new ChartScaleTitle();
-            ops.Scales.Y.Title.Display = true;
-            ops.Scales.Y.Title.Text = "Rotation (deg)";
-            ops.Scales.X.Title.Display = true;
-            ops.Scales.X.Title.Text = "Time (s)";
+            opsEuler.Animation = new ChartAnimation();
+            opsEuler.Animation.Duration = 0;
+            opsEuler.Scales = new ChartScales();
+            opsEuler.Scales.Y = new ChartAxis();
+            opsEuler.Scales.X = new ChartAxis();
+            opsEuler.Scales.Y.Title = new ChartScaleTitle();
+            opsEuler.Scales.X.Title = new ChartScaleTitle();
+            opsEuler.Scales.Y.Title.Display = true;
+            opsEuler.Scales.Y.Title.Text = "Rotation (deg)";
+            opsEuler.Scales.X.Title.Display = true;
+            opsEuler.Scales.X.Title.Text = "Time (s)";
 
-            ops1.Animation = new ChartAnimation();
-            ops1.Animation.Duration = 0;
-            ops1.Scales = new ChartScales();
-            ops1.Scales.Y = new ChartAxis();
-            ops1.Scales.X = new ChartAxis();
-            ops1.Scales.Y.Title = new ChartScaleTitle();
-            ops1.Scales.X.Title = new ChartScaleTitle();
-            ops1.Scales.Y.Title.Display = true;
-            ops1.Scales.Y.Title.Text = "Acceleration (m/s2)";
-            ops1.Scales.X.Title.Display = true;
-            ops1.Scales.X.Title.Text = "Time (s)";
+            opsAcc.Animation = new ChartAnimation();
+            opsAcc.Animation.Duration = 0;
+            opsAcc.Scales = new ChartScales();
+            opsAcc.Scales.Y = new ChartAxis();
+            opsAcc.Scales.X = new ChartAxis();
+            opsAcc.Scales.Y.Title = new ChartScaleTitle();
+            opsAcc.Scales.X.Title = new ChartScaleTitle();
+            opsAcc.Scales.Y.Title.Display = true;
+            opsAcc.Scales.Y.Title.Text = "Acceleration (m/s2)";
+            opsAcc.Scales.X.Title.Display = true;
+            opsAcc.Scales.X.Title.Text = "Time (s)";
 
-            ops2.Animation = new ChartAnimation();
-            ops2.Animation.Duration = 0;
-            ops2.Scales = new ChartScales();
-            ops2.Scales.Y = new ChartAxis();
-            ops2.Scales.X = new ChartAxis();
-            ops2.Scales.Y.Title = new ChartScaleTitle();
-            ops2.Scales.X.Title = new ChartScaleTitle();
-            ops2.Scales.Y.Title.Display = true;
-            ops2.Scales.Y.Title.Text = "Angular velocity (rad/s)";
-            ops2.Scales.X.Title.Display = true;
-            ops2.Scales.X.Title.Text = "Time (s)";
+            opsGyro.Animation = new ChartAnimation();
+            opsGyro.Animation.Duration = 0;
+            opsGyro.Scales = new ChartScales();
+            opsGyro.Scales.Y = new ChartAxis();
+            opsGyro.Scales.X = new ChartAxis();
+            opsGyro.Scales.Y.Title = new ChartScaleTitle();
+            opsGyro.Scales.X.Title = new ChartScaleTitle();
+            opsGyro.Scales.Y.Title.Display = true;
+            opsGyro.Scales.Y.Title.Text = "Angular velocity (rad/s)";
+            opsGyro.Scales.X.Title.Display = true;
+            opsGyro.Scales.X.Title.Text = "Time (s)";
 
-            ops3.Animation = new ChartAnimation();
-            ops3.Animation.Duration = 0;
-            ops3.Scales = new ChartScales();
-            ops3.Scales.Y = new ChartAxis();
-            ops3.Scales.X = new ChartAxis();
-            ops3.Scales.Y.Title = new ChartScaleTitle();
-            ops3.Scales.X.Title = new ChartScaleTitle();
-            ops3.Scales.Y.Title.Display = true;
-            ops3.Scales.Y.Title.Text = "Gauss (G)";
-            ops3.Scales.X.Title.Display = true;
-            ops3.Scales.X.Title.Text = "Time (s)";
+            opsMag.Animation = new ChartAnimation();
+            opsMag.Animation.Duration = 0;
+            opsMag.Scales = new ChartScales();
+            opsMag.Scales.Y = new ChartAxis();
+            opsMag.Scales.X = new ChartAxis();
+            opsMag.Scales.Y.Title = new ChartScaleTitle();
+            opsMag.Scales.X.Title = new ChartScaleTitle();
+            opsMag.Scales.Y.Title.Display = true;
+            opsMag.Scales.Y.Title.Text = "Gauss (G)";
+            opsMag.Scales.X.Title.Display = true;
+            opsMag.Scales.X.Title.Text = "Time (s)";
 
             // The timer ticks every 30 ms and drives both the chart updates and the reset
             // countdown. It runs from initialization until Dispose.
