@@ -57,15 +57,15 @@ namespace web_gui_cyretix.Pages.GUI
 
 
 
-        LineChart<double> lineChart1;
-        LineChart<double> lineChart2;
-        LineChart<double> lineChart3;
-        LineChart<double> lineChart4;
+        LineChart<double> lineChartEuler;
+        LineChart<double> lineChartAcc;
+        LineChart<double> lineChartGyro;
+        LineChart<double> lineChartMag;
 
-        LineChartOptions ops = new LineChartOptions();
-        LineChartOptions ops1 = new LineChartOptions();
-        LineChartOptions ops2 = new LineChartOptions();
-        LineChartOptions ops3 = new LineChartOptions();
+        LineChartOptions opsEuler = new LineChartOptions();
+        LineChartOptions opsAcc = new LineChartOptions();
+        LineChartOptions opsGyro = new LineChartOptions();
+        LineChartOptions opsMag = new LineChartOptions();
 
         List<string> messages = new List<string>();
 
@@ -121,10 +121,10 @@ namespace web_gui_cyretix.Pages.GUI
             if( firstRender )
             {
                 // now lineChart has a reference to the chart
-                await HandleRedraw1();
-                await HandleRedraw2();
-                await HandleRedraw3();
-                await HandleRedraw4();
+                await HandleRedrawEuler();
+                await HandleRedrawAcc();
+                await HandleRedrawGyro();
+                await HandleRedrawMag();
             }
         }
 
@@ -133,39 +133,39 @@ namespace web_gui_cyretix.Pages.GUI
         /// datasets. onDataUpdate fills these datasets by index. The other HandleRedraw methods
         /// follow the same pattern for their own charts.
         /// </summary>
-        async Task HandleRedraw1()
+        async Task HandleRedrawEuler()
         {
-            await lineChart1.Clear();
+            await lineChartEuler.Clear();
 
-            await lineChart1.SetOptions( ops );
-            await lineChart1.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetEuler(0), GetLineChartDatasetEuler(1), GetLineChartDatasetEuler(2));
+            await lineChartEuler.SetOptions( opsEuler );
+            await lineChartEuler.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetEuler(0), GetLineChartDatasetEuler(1), GetLineChartDatasetEuler(2));
 
 
         }
-        async Task HandleRedraw2()
+        async Task HandleRedrawAcc()
         {
-            await lineChart2.Clear();
+            await lineChartAcc.Clear();
 
-            await lineChart2.SetOptions( ops1 );
-            await lineChart2.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetAcc(0), GetLineChartDatasetAcc(1), GetLineChartDatasetAcc(2));
+            await lineChartAcc.SetOptions( opsAcc );
+            await lineChartAcc.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetAcc(0), GetLineChartDatasetAcc(1), GetLineChartDatasetAcc(2));
 
 
         }
-        async Task HandleRedraw3()
+        async Task HandleRedrawGyro()
         {
-            await lineChart3.Clear();
+            await lineChartGyro.Clear();
 
-            await lineChart3.SetOptions( ops2 );
-            await lineChart3.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetGyro(0), GetLineChartDatasetGyro(1), GetLineChartDatasetGyro(2));
+            await lineChartGyro.SetOptions( opsGyro );
+            await lineChartGyro.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetGyro(0), GetLineChartDatasetGyro(1), GetLineChartDatasetGyro(2));
 
 
         }
-        async Task HandleRedraw4()
+        async Task HandleRedrawMag()
         {
-            await lineChart4.Clear();
+            await lineChartMag.Clear();
 
-            await lineChart4.SetOptions( ops3 );
-            await lineChart4.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetMag(0), GetLineChartDatasetMag(1), GetLineChartDatasetMag(2));
+            await lineChartMag.SetOptions( opsMag );
+            await lineChartMag.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetMag(0), GetLineChartDatasetMag(1), GetLineChartDatasetMag(2));
 
 
         }
@@ -370,28 +370,28 @@ namespace web_gui_cyretix.Pages.GUI
                 string time_pass = DateTime.Now.Minute.ToString() + "," + DateTime.Now.Second.ToString() + "," + DateTime.Now.Millisecond.ToString();
                 // Each chart gets its label before its data, so the new label and the three new
                 // points share one x position.
-                lineChart1.AddLabels( time_pass );//add label first
-                lineChart2.AddLabels( time_pass );//add label first
-                lineChart3.AddLabels( time_pass );//add label first
-                lineChart4.AddLabels( time_pass );//add label first
+                lineChartEuler.AddLabels( time_pass );//add label first
+                lineChartAcc.AddLabels( time_pass );//add label first
+                lineChartGyro.AddLabels( time_pass );//add label first
+                lineChartMag.AddLabels( time_pass );//add label first
 
                 // Dataset indices 0 to 2 match the three datasets created in the HandleRedraw
                 // methods.
-                lineChart1.AddData( 0, gui_device_imu_status_euler_angles.x );
-                lineChart1.AddData( 1, gui_device_imu_status_euler_angles.y  );
-                lineChart1.AddData( 2, gui_device_imu_status_euler_angles.z  );
+                lineChartEuler.AddData( 0, gui_device_imu_status_euler_angles.x );
+                lineChartEuler.AddData( 1, gui_device_imu_status_euler_angles.y  );
+                lineChartEuler.AddData( 2, gui_device_imu_status_euler_angles.z  );
 
-                lineChart2.AddData( 0, gui_device_imu_status.linear_acceleration.x  );
-                lineChart2.AddData( 1, gui_device_imu_status.linear_acceleration.y  );
-                lineChart2.AddData( 2, gui_device_imu_status.linear_acceleration.z  );
+                lineChartAcc.AddData( 0, gui_device_imu_status.linear_acceleration.x  );
+                lineChartAcc.AddData( 1, gui_device_imu_status.linear_acceleration.y  );
+                lineChartAcc.AddData( 2, gui_device_imu_status.linear_acceleration.z  );
 
-                lineChart3.AddData( 0, gui_device_imu_status.angular_velocity.x  );
-                lineChart3.AddData( 1, gui_device_imu_status.angular_velocity.y  );
-                lineChart3.AddData( 2, gui_device_imu_status.angular_velocity.z  );
+                lineChartGyro.AddData( 0, gui_device_imu_status.angular_velocity.x  );
+                lineChartGyro.AddData( 1, gui_device_imu_status.angular_velocity.y  );
+                lineChartGyro.AddData( 2, gui_device_imu_status.angular_velocity.z  );
 
-                lineChart4.AddData( 0, gui_device_imu_status.orientation_covariance[0]  );
-                lineChart4.AddData( 1, gui_device_imu_status.orientation_covariance[1]  );
-                lineChart4.AddData( 2, gui_device_imu_status.orientation_covariance[2]  );
+                lineChartMag.AddData( 0, gui_device_imu_status.orientation_covariance[0]  );
+                lineChartMag.AddData( 1, gui_device_imu_status.orientation_covariance[1]  );
+                lineChartMag.AddData( 2, gui_device_imu_status.orientation_covariance[2]  );
 
                 // data_count starts at 0 and rises by one per sample up to 101. From the 102nd
                 // sample on, the oldest label and point are dropped from every chart as each new
@@ -400,33 +400,33 @@ namespace web_gui_cyretix.Pages.GUI
                 {
                     // Every chart must shift its label and all three datasets together. Otherwise
                     // labels and points fall out of step.
-                    lineChart1.ShiftLabel();
-                    lineChart1.ShiftData( 0 );
-                    lineChart1.ShiftData( 1 );
-                    lineChart1.ShiftData( 2 );
+                    lineChartEuler.ShiftLabel();
+                    lineChartEuler.ShiftData( 0 );
+                    lineChartEuler.ShiftData( 1 );
+                    lineChartEuler.ShiftData( 2 );
 
-                    lineChart2.ShiftLabel();
-                    lineChart2.ShiftData( 0 );
-                    lineChart2.ShiftData( 1 );
-                    lineChart2.ShiftData( 2 );
+                    lineChartAcc.ShiftLabel();
+                    lineChartAcc.ShiftData( 0 );
+                    lineChartAcc.ShiftData( 1 );
+                    lineChartAcc.ShiftData( 2 );
 
-                    lineChart3.ShiftLabel();
-                    lineChart3.ShiftData( 0 );
-                    lineChart3.ShiftData( 1 );
-                    lineChart3.ShiftData( 2 );
+                    lineChartGyro.ShiftLabel();
+                    lineChartGyro.ShiftData( 0 );
+                    lineChartGyro.ShiftData( 1 );
+                    lineChartGyro.ShiftData( 2 );
 
-                    lineChart4.ShiftLabel();
-                    lineChart4.ShiftData( 0 );
-                    lineChart4.ShiftData( 1 );
-                    lineChart4.ShiftData( 2 );
+                    lineChartMag.ShiftLabel();
+                    lineChartMag.ShiftData( 0 );
+                    lineChartMag.ShiftData( 1 );
+                    lineChartMag.ShiftData( 2 );
                 }
                 else{
                     data_count++;
                 }
-                lineChart1.Update();
-                lineChart2.Update();
-                lineChart3.Update();
-                lineChart4.Update();
+                lineChartEuler.Update();
+                lineChartAcc.Update();
+                lineChartGyro.Update();
+                lineChartMag.Update();
 
                 // The page is refreshed after the charts are updated.
                 this.StateHasChanged();
@@ -477,59 +477,59 @@ namespace web_gui_cyretix.Pages.GUI
 
             // An animation length of zero means each 30 ms update is drawn without an animated
             // transition.
-            ops.Animation = new Blazorise.Charts.ChartAnimation();
-            ops.Animation.Duration = 0;
+            opsEuler.Animation = new Blazorise.Charts.ChartAnimation();
+            opsEuler.Animation.Duration = 0;
 
-            ops.Scales = new Blazorise.Charts.ChartScales();
-            ops.Scales.Y = new Blazorise.Charts.ChartAxis();
-            ops.Scales.X = new Blazorise.Charts.ChartAxis();
-            ops.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
-            ops.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
-            ops.Scales.Y.Title.Display = true;
+            opsEuler.Scales = new Blazorise.Charts.ChartScales();
+            opsEuler.Scales.Y = new Blazorise.Charts.ChartAxis();
+            opsEuler.Scales.X = new Blazorise.Charts.ChartAxis();
+            opsEuler.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsEuler.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsEuler.Scales.Y.Title.Display = true;
             // The axis title only labels the chart. Values are plotted exactly as they arrive.
-            ops.Scales.Y.Title.Text = "Rotation (deg)";
-            ops.Scales.X.Title.Display = true;
-            ops.Scales.X.Title.Text = "Time (s)";
+            opsEuler.Scales.Y.Title.Text = "Rotation (deg)";
+            opsEuler.Scales.X.Title.Display = true;
+            opsEuler.Scales.X.Title.Text = "Time (s)";
 
-            ops1.Animation = new Blazorise.Charts.ChartAnimation();
-            ops1.Animation.Duration = 0;
+            opsAcc.Animation = new Blazorise.Charts.ChartAnimation();
+            opsAcc.Animation.Duration = 0;
 
-            ops1.Scales = new Blazorise.Charts.ChartScales();
-            ops1.Scales.Y = new Blazorise.Charts.ChartAxis();
-            ops1.Scales.X = new Blazorise.Charts.ChartAxis();
-            ops1.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
-            ops1.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
-            ops1.Scales.Y.Title.Display = true;
-            ops1.Scales.Y.Title.Text = "Acceleration (m/s2)";
-            ops1.Scales.X.Title.Display = true;
-            ops1.Scales.X.Title.Text = "Time (s)";
+            opsAcc.Scales = new Blazorise.Charts.ChartScales();
+            opsAcc.Scales.Y = new Blazorise.Charts.ChartAxis();
+            opsAcc.Scales.X = new Blazorise.Charts.ChartAxis();
+            opsAcc.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsAcc.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsAcc.Scales.Y.Title.Display = true;
+            opsAcc.Scales.Y.Title.Text = "Acceleration (m/s2)";
+            opsAcc.Scales.X.Title.Display = true;
+            opsAcc.Scales.X.Title.Text = "Time (s)";
 
 
-            ops2.Animation = new Blazorise.Charts.ChartAnimation();
-            ops2.Animation.Duration = 0;
+            opsGyro.Animation = new Blazorise.Charts.ChartAnimation();
+            opsGyro.Animation.Duration = 0;
 
-            ops2.Scales = new Blazorise.Charts.ChartScales();
-            ops2.Scales.Y = new Blazorise.Charts.ChartAxis();
-            ops2.Scales.X = new Blazorise.Charts.ChartAxis();
-            ops2.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
-            ops2.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
-            ops2.Scales.Y.Title.Display = true;
-            ops2.Scales.Y.Title.Text = "Angular velocity (rad/s)";
-            ops2.Scales.X.Title.Display = true;
-            ops2.Scales.X.Title.Text = "Time (s)";
+            opsGyro.Scales = new Blazorise.Charts.ChartScales();
+            opsGyro.Scales.Y = new Blazorise.Charts.ChartAxis();
+            opsGyro.Scales.X = new Blazorise.Charts.ChartAxis();
+            opsGyro.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsGyro.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsGyro.Scales.Y.Title.Display = true;
+            opsGyro.Scales.Y.Title.Text = "Angular velocity (rad/s)";
+            opsGyro.Scales.X.Title.Display = true;
+            opsGyro.Scales.X.Title.Text = "Time (s)";
 
-            ops3.Animation = new Blazorise.Charts.ChartAnimation();
-            ops3.Animation.Duration = 0;
+            opsMag.Animation = new Blazorise.Charts.ChartAnimation();
+            opsMag.Animation.Duration = 0;
 
-            ops3.Scales = new Blazorise.Charts.ChartScales();
-            ops3.Scales.Y = new Blazorise.Charts.ChartAxis();
-            ops3.Scales.X = new Blazorise.Charts.ChartAxis();
-            ops3.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
-            ops3.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
-            ops3.Scales.Y.Title.Display = true;
-            ops3.Scales.Y.Title.Text = "Gauss (G)";
-            ops3.Scales.X.Title.Display = true;
-            ops3.Scales.X.Title.Text = "Time (s)";
+            opsMag.Scales = new Blazorise.Charts.ChartScales();
+            opsMag.Scales.Y = new Blazorise.Charts.ChartAxis();
+            opsMag.Scales.X = new Blazorise.Charts.ChartAxis();
+            opsMag.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsMag.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsMag.Scales.Y.Title.Display = true;
+            opsMag.Scales.Y.Title.Text = "Gauss (G)";
+            opsMag.Scales.X.Title.Display = true;
+            opsMag.Scales.X.Title.Text = "Time (s)";
 
 
 
