@@ -77,7 +77,7 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
     {
         // <PageTitle>Olive GUI</PageTitle>
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
-        __builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+        __builder.AddAttribute(1, "ChildContent", (RenderFragment)((__builder2) => {
             __builder2.AddContent(2, "Olive GUI");
         }
         ));
@@ -90,21 +90,21 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
             __builder.AddAttribute(5, "style", "position: relative");
             __builder.OpenElement(6, "div");
             __builder.AddAttribute(7, "class", "d-flex vh-100 justify-content-center align-items-center flex-column");
-            __builder.OpenComponent<Blazorise.Row>(8);
-            __builder.AddAttribute(9, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.OpenComponent<Blazorise.Column>(10);
-                __builder2.AddAttribute(11, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+            __builder.OpenComponent<Row>(8);
+            __builder.AddAttribute(9, "ChildContent", (RenderFragment)((__builder2) => {
+                __builder2.OpenComponent<Column>(10);
+                __builder2.AddAttribute(11, "ChildContent", (RenderFragment)((__builder3) => {
                     __builder3.AddMarkupContent(12, "<h1 class=\"display-1 fw-bold text-center\">Coming&nbsp;Soon</h1>");
                 }
                 ));
                 __builder2.CloseComponent();
                 __builder2.AddMarkupContent(13, "\n                ");
-                __builder2.OpenComponent<Blazorise.Column>(14);
+                __builder2.OpenComponent<Column>(14);
                 __builder2.AddAttribute(15, "Style", "color:#76b900");
-                __builder2.AddAttribute(16, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                    __builder3.OpenComponent<Blazorise.Icon>(17);
-                    __builder3.AddAttribute(18, "Name", (object)FontAwesomeIcons.Rocket);
-                    __builder3.AddAttribute(19, "IconSize", (object)(IconSize?)IconSize.x6);
+                __builder2.AddAttribute(16, "ChildContent", (RenderFragment)((__builder3) => {
+                    __builder3.OpenComponent<Icon>(17);
+                    __builder3.AddAttribute(18, "Name", FontAwesomeIcons.Rocket);
+                    __builder3.AddAttribute(19, "IconSize", IconSize.x6);
                     __builder3.CloseComponent();
                 }
                 ));
@@ -150,7 +150,7 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
             __builder.AddAttribute(32, "OnRecordingStarted", EventCallback.Factory.Create<RecordingData>(this, HandleRecording));
             __builder.AddAttribute(33, "OnTrainSelected", EventCallback.Factory.Create<string>(this, SetActiveScreen));
             __builder.AddAttribute(34, "value_status", value_status);
-            __builder.AddAttribute(35, "availableRecordings", (object)availableRecordings);
+            __builder.AddAttribute(35, "availableRecordings", availableRecordings);
             __builder.AddAttribute(36, "OnDelete", EventCallback.Factory.Create<DeleteItems>(this, HandleDelete));
             __builder.CloseComponent();
         }
@@ -163,11 +163,11 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
             //                selectedRecordingColumns="selectedRecordingColumns"
             //                training_finished="training_finished" />
             __builder.OpenComponent<MLTrainScreen>(37);
-            __builder.AddAttribute(38, "availableRecordings", (object)availableRecordings);
+            __builder.AddAttribute(38, "availableRecordings", availableRecordings);
             __builder.AddAttribute(39, "OnTrainingStarted", EventCallback.Factory.Create<TrainData>(this, StartTraining));
             __builder.AddAttribute(40, "value_status", value_status);
             __builder.AddAttribute(41, "DatasetSelected", EventCallback.Factory.Create<string>(this, HandleDatasetSelected));
-            __builder.AddAttribute(42, "selectedRecordingColumns", (object)selectedRecordingColumns);
+            __builder.AddAttribute(42, "selectedRecordingColumns", selectedRecordingColumns);
             __builder.AddAttribute(43, "training_finished", training_finished);
             __builder.CloseComponent();
         }
@@ -183,7 +183,7 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
             __builder.OpenComponent<MLDeployScreen>(44);
             __builder.AddAttribute(45, "value_status", value_status);
             __builder.AddAttribute(46, "modelBackground", modelBackground);
-            __builder.AddAttribute(47, "availableModels", (object)availableModels);
+            __builder.AddAttribute(47, "availableModels", availableModels);
             // The tuple carries the model name and the filtering threshold, in the order
             // HandleDeploy deconstructs them.
             __builder.AddAttribute(48, "OnDeploy", EventCallback.Factory.Create<(string, double)>(this, HandleDeploy));
@@ -203,7 +203,7 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
         __builder.AddMarkupContent(54, "\n\n        ");
         // <SnackbarStack @ref="snackbarStack" Location="SnackbarStackLocation.End" />
         __builder.OpenComponent<SnackbarStack>(55);
-        __builder.AddAttribute(56, "Location", (object)SnackbarStackLocation.End);
+        __builder.AddAttribute(56, "Location", SnackbarStackLocation.End);
         // The reference is captured only on renders that reach this branch, so it is null while
         // the backend is not alive.
         __builder.AddComponentReferenceCapture(57, (__value) => {

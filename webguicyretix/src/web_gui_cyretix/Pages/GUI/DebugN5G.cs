@@ -27,7 +27,7 @@ public partial class DebugN5G : ComponentBase, IDisposable, IAsyncDisposable
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
-        __builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+        __builder.AddAttribute(1, "ChildContent", (RenderFragment)((__builder2) => {
             __builder2.AddContent(2, "Olive GUI");
         }
         ));
@@ -36,10 +36,10 @@ public partial class DebugN5G : ComponentBase, IDisposable, IAsyncDisposable
         __builder.OpenElement(4, "div");
         __builder.AddAttribute(5, "class", "container-fluid");
         __builder.AddAttribute(6, "style", "position: relative");
-        __builder.OpenComponent<Blazorise.Row>(7);
-        __builder.AddAttribute(8, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<Blazorise.Row>(9);
-            __builder2.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+        __builder.OpenComponent<Row>(7);
+        __builder.AddAttribute(8, "ChildContent", (RenderFragment)((__builder2) => {
+            __builder2.OpenComponent<Row>(9);
+            __builder2.AddAttribute(10, "ChildContent", (RenderFragment)((__builder3) => {
                 __builder3.AddMarkupContent(11, "<h1>N5G GUI</h1>");
             }
             ));
