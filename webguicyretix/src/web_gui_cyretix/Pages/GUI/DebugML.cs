@@ -73,71 +73,71 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
     SnackbarStack snackbarStack;
 
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // <PageTitle>Olive GUI</PageTitle>
-        __builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
-        __builder.AddAttribute(1, "ChildContent", (RenderFragment)((__builder2) => {
-            __builder2.AddContent(2, "Olive GUI");
+        builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
+        builder.AddAttribute(1, "ChildContent", (RenderFragment)((title) => {
+            title.AddContent(2, "Olive GUI");
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
         // Until the backend has answered, only the "Coming Soon" placeholder is built.
         if (!backend_alive)
         {
-            __builder.OpenElement(3, "div");
-            __builder.AddAttribute(4, "class", "container-fluid");
-            __builder.AddAttribute(5, "style", "position: relative");
-            __builder.OpenElement(6, "div");
-            __builder.AddAttribute(7, "class", "d-flex vh-100 justify-content-center align-items-center flex-column");
-            __builder.OpenComponent<Row>(8);
-            __builder.AddAttribute(9, "ChildContent", (RenderFragment)((__builder2) => {
-                __builder2.OpenComponent<Column>(10);
-                __builder2.AddAttribute(11, "ChildContent", (RenderFragment)((__builder3) => {
-                    __builder3.AddMarkupContent(12, "<h1 class=\"display-1 fw-bold text-center\">Coming&nbsp;Soon</h1>");
+            builder.OpenElement(3, "div");
+            builder.AddAttribute(4, "class", "container-fluid");
+            builder.AddAttribute(5, "style", "position: relative");
+            builder.OpenElement(6, "div");
+            builder.AddAttribute(7, "class", "d-flex vh-100 justify-content-center align-items-center flex-column");
+            builder.OpenComponent<Row>(8);
+            builder.AddAttribute(9, "ChildContent", (RenderFragment)((row) => {
+                row.OpenComponent<Column>(10);
+                row.AddAttribute(11, "ChildContent", (RenderFragment)((column) => {
+                    column.AddMarkupContent(12, "<h1 class=\"display-1 fw-bold text-center\">Coming&nbsp;Soon</h1>");
                 }
                 ));
-                __builder2.CloseComponent();
-                __builder2.AddMarkupContent(13, "\n                ");
-                __builder2.OpenComponent<Column>(14);
-                __builder2.AddAttribute(15, "Style", "color:#76b900");
-                __builder2.AddAttribute(16, "ChildContent", (RenderFragment)((__builder3) => {
-                    __builder3.OpenComponent<Icon>(17);
-                    __builder3.AddAttribute(18, "Name", FontAwesomeIcons.Rocket);
-                    __builder3.AddAttribute(19, "IconSize", IconSize.x6);
-                    __builder3.CloseComponent();
+                row.CloseComponent();
+                row.AddMarkupContent(13, "\n                ");
+                row.OpenComponent<Column>(14);
+                row.AddAttribute(15, "Style", "color:#76b900");
+                row.AddAttribute(16, "ChildContent", (RenderFragment)((column) => {
+                    column.OpenComponent<Icon>(17);
+                    column.AddAttribute(18, "Name", FontAwesomeIcons.Rocket);
+                    column.AddAttribute(19, "IconSize", IconSize.x6);
+                    column.CloseComponent();
                 }
                 ));
-                __builder2.CloseComponent();
+                row.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseElement();
             // The early return skips the sidebar, the screens and the SnackbarStack, so
             // snackbarStack stays unassigned while the placeholder is shown.
             return;
         }
 
-        __builder.OpenElement(20, "div");
-        __builder.AddAttribute(21, "class", "d-flex");
-        __builder.AddAttribute(22, "style", "height: 100vh; overflow: hidden;");
+        builder.OpenElement(20, "div");
+        builder.AddAttribute(21, "class", "d-flex");
+        builder.AddAttribute(22, "style", "height: 100vh; overflow: hidden;");
         // <MLSidebar onScreenChange="SetActiveScreen" />
-        __builder.OpenComponent<MLSidebar>(23);
+        builder.OpenComponent<MLSidebar>(23);
         // Every screen switch comes through SetActiveScreen with a screen key string.
-        __builder.AddAttribute(24, "onScreenChange", EventCallback.Factory.Create<string>(this, SetActiveScreen));
-        __builder.CloseComponent();
+        builder.AddAttribute(24, "onScreenChange", EventCallback.Factory.Create<string>(this, SetActiveScreen));
+        builder.CloseComponent();
         // <div class="flex-grow-1 p-4" style="overflow-y: auto;">
-        __builder.AddMarkupContent(25, "\n\n        ");
-        __builder.OpenElement(26, "div");
-        __builder.AddAttribute(27, "class", "flex-grow-1 p-4");
-        __builder.AddAttribute(28, "style", "overflow-y: auto;");
+        builder.AddMarkupContent(25, "\n\n        ");
+        builder.OpenElement(26, "div");
+        builder.AddAttribute(27, "class", "flex-grow-1 p-4");
+        builder.AddAttribute(28, "style", "overflow-y: auto;");
         if (activeScreen == "dashboard")
         {
             // <MLDashboardScreen OnActionSelected="SetActiveScreen" />
-            __builder.OpenComponent<MLDashboardScreen>(29);
-            __builder.AddAttribute(30, "OnActionSelected", EventCallback.Factory.Create<string>(this, SetActiveScreen));
-            __builder.CloseComponent();
+            builder.OpenComponent<MLDashboardScreen>(29);
+            builder.AddAttribute(30, "OnActionSelected", EventCallback.Factory.Create<string>(this, SetActiveScreen));
+            builder.CloseComponent();
         }
         else if (activeScreen == "data")
         {
@@ -146,13 +146,13 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
             //               value_status="@value_status"
             //               availableRecordings="@availableRecordings"
             //               OnDelete="HandleDelete" />
-            __builder.OpenComponent<MLDataScreen>(31);
-            __builder.AddAttribute(32, "OnRecordingStarted", EventCallback.Factory.Create<RecordingData>(this, HandleRecording));
-            __builder.AddAttribute(33, "OnTrainSelected", EventCallback.Factory.Create<string>(this, SetActiveScreen));
-            __builder.AddAttribute(34, "value_status", value_status);
-            __builder.AddAttribute(35, "availableRecordings", availableRecordings);
-            __builder.AddAttribute(36, "OnDelete", EventCallback.Factory.Create<DeleteItems>(this, HandleDelete));
-            __builder.CloseComponent();
+            builder.OpenComponent<MLDataScreen>(31);
+            builder.AddAttribute(32, "OnRecordingStarted", EventCallback.Factory.Create<RecordingData>(this, HandleRecording));
+            builder.AddAttribute(33, "OnTrainSelected", EventCallback.Factory.Create<string>(this, SetActiveScreen));
+            builder.AddAttribute(34, "value_status", value_status);
+            builder.AddAttribute(35, "availableRecordings", availableRecordings);
+            builder.AddAttribute(36, "OnDelete", EventCallback.Factory.Create<DeleteItems>(this, HandleDelete));
+            builder.CloseComponent();
         }
         else if (activeScreen == "train")
         {
@@ -162,14 +162,14 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
             //                DatasetSelected="HandleDatasetSelected"
             //                selectedRecordingColumns="selectedRecordingColumns"
             //                training_finished="training_finished" />
-            __builder.OpenComponent<MLTrainScreen>(37);
-            __builder.AddAttribute(38, "availableRecordings", availableRecordings);
-            __builder.AddAttribute(39, "OnTrainingStarted", EventCallback.Factory.Create<TrainData>(this, StartTraining));
-            __builder.AddAttribute(40, "value_status", value_status);
-            __builder.AddAttribute(41, "DatasetSelected", EventCallback.Factory.Create<string>(this, HandleDatasetSelected));
-            __builder.AddAttribute(42, "selectedRecordingColumns", selectedRecordingColumns);
-            __builder.AddAttribute(43, "training_finished", training_finished);
-            __builder.CloseComponent();
+            builder.OpenComponent<MLTrainScreen>(37);
+            builder.AddAttribute(38, "availableRecordings", availableRecordings);
+            builder.AddAttribute(39, "OnTrainingStarted", EventCallback.Factory.Create<TrainData>(this, StartTraining));
+            builder.AddAttribute(40, "value_status", value_status);
+            builder.AddAttribute(41, "DatasetSelected", EventCallback.Factory.Create<string>(this, HandleDatasetSelected));
+            builder.AddAttribute(42, "selectedRecordingColumns", selectedRecordingColumns);
+            builder.AddAttribute(43, "training_finished", training_finished);
+            builder.CloseComponent();
         }
         else if (activeScreen == "deploy")
         {
@@ -180,38 +180,38 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
             //                 OnDelete="HandleDelete"
             //                 OnStopModel="HandleStopModel"
             //                 deployingFinished="deploying_finished" />
-            __builder.OpenComponent<MLDeployScreen>(44);
-            __builder.AddAttribute(45, "value_status", value_status);
-            __builder.AddAttribute(46, "modelBackground", modelBackground);
-            __builder.AddAttribute(47, "availableModels", availableModels);
+            builder.OpenComponent<MLDeployScreen>(44);
+            builder.AddAttribute(45, "value_status", value_status);
+            builder.AddAttribute(46, "modelBackground", modelBackground);
+            builder.AddAttribute(47, "availableModels", availableModels);
             // The tuple carries the model name and the filtering threshold, in the order
             // HandleDeploy deconstructs them.
-            __builder.AddAttribute(48, "OnDeploy", EventCallback.Factory.Create<(string, double)>(this, HandleDeploy));
-            __builder.AddAttribute(49, "OnDelete", EventCallback.Factory.Create<DeleteItems>(this, HandleDelete));
-            __builder.AddAttribute(50, "OnStopModel", EventCallback.Factory.Create(this, HandleStopModel));
-            __builder.AddAttribute(51, "deployingFinished", deploying_finished);
-            __builder.CloseComponent();
+            builder.AddAttribute(48, "OnDeploy", EventCallback.Factory.Create<(string, double)>(this, HandleDeploy));
+            builder.AddAttribute(49, "OnDelete", EventCallback.Factory.Create<DeleteItems>(this, HandleDelete));
+            builder.AddAttribute(50, "OnStopModel", EventCallback.Factory.Create(this, HandleStopModel));
+            builder.AddAttribute(51, "deployingFinished", deploying_finished);
+            builder.CloseComponent();
         }
         else if (activeScreen == "monitor")
         {
             // <MLMonitorScreen anomaly_detected="@anomaly_detected" />
-            __builder.OpenComponent<MLMonitorScreen>(52);
-            __builder.AddAttribute(53, "anomaly_detected", anomaly_detected);
-            __builder.CloseComponent();
+            builder.OpenComponent<MLMonitorScreen>(52);
+            builder.AddAttribute(53, "anomaly_detected", anomaly_detected);
+            builder.CloseComponent();
         }
-        __builder.CloseElement();
-        __builder.AddMarkupContent(54, "\n\n        ");
+        builder.CloseElement();
+        builder.AddMarkupContent(54, "\n\n        ");
         // <SnackbarStack @ref="snackbarStack" Location="SnackbarStackLocation.End" />
-        __builder.OpenComponent<SnackbarStack>(55);
-        __builder.AddAttribute(56, "Location", SnackbarStackLocation.End);
+        builder.OpenComponent<SnackbarStack>(55);
+        builder.AddAttribute(56, "Location", SnackbarStackLocation.End);
         // The reference is captured only on renders that reach this branch, so it is null while
         // the backend is not alive.
-        __builder.AddComponentReferenceCapture(57, (__value) => {
-            snackbarStack = (SnackbarStack)__value;
+        builder.AddComponentReferenceCapture(57, (component) => {
+            snackbarStack = (SnackbarStack)component;
         }
         );
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.CloseComponent();
+        builder.CloseElement();
     }
     protected override void OnInitialized()
     {

@@ -24,30 +24,30 @@ public partial class DebugN5G : ComponentBase, IDisposable, IAsyncDisposable
 
     private System.Timers.Timer main_timer = new System.Timers.Timer();
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
-        __builder.AddAttribute(1, "ChildContent", (RenderFragment)((__builder2) => {
-            __builder2.AddContent(2, "Olive GUI");
+        builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
+        builder.AddAttribute(1, "ChildContent", (RenderFragment)((title) => {
+            title.AddContent(2, "Olive GUI");
         }
         ));
-        __builder.CloseComponent();
-        __builder.AddMarkupContent(3, "\n\n");
-        __builder.OpenElement(4, "div");
-        __builder.AddAttribute(5, "class", "container-fluid");
-        __builder.AddAttribute(6, "style", "position: relative");
-        __builder.OpenComponent<Row>(7);
-        __builder.AddAttribute(8, "ChildContent", (RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<Row>(9);
-            __builder2.AddAttribute(10, "ChildContent", (RenderFragment)((__builder3) => {
-                __builder3.AddMarkupContent(11, "<h1>N5G GUI</h1>");
+        builder.CloseComponent();
+        builder.AddMarkupContent(3, "\n\n");
+        builder.OpenElement(4, "div");
+        builder.AddAttribute(5, "class", "container-fluid");
+        builder.AddAttribute(6, "style", "position: relative");
+        builder.OpenComponent<Row>(7);
+        builder.AddAttribute(8, "ChildContent", (RenderFragment)((row) => {
+            row.OpenComponent<Row>(9);
+            row.AddAttribute(10, "ChildContent", (RenderFragment)((inner_row) => {
+                inner_row.AddMarkupContent(11, "<h1>N5G GUI</h1>");
             }
             ));
-            __builder2.CloseComponent();
+            row.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
-        __builder.CloseElement();
+        builder.CloseComponent();
+        builder.CloseElement();
     }
     protected override void OnInitialized()
     {
