@@ -63,27 +63,27 @@ namespace Config
 
             // Each half angle is taken because a quaternion encodes a rotation by theta through
             // sin and cos of theta/2.
-            double num1 = roll * 0.5f;
+            double halfRoll = roll * 0.5f;
             // The cast to float keeps only single precision, so values round-tripped through
             // FromQ2 can drift slightly.
-            double v1 = (float)Math.Sin(num1);
-            double z = (float)Math.Cos(num1);
+            double sinHalfRoll = (float)Math.Sin(halfRoll);
+            double cosHalfRoll = (float)Math.Cos(halfRoll);
 
-            double num2 = pitch * 0.5f;
-            double v2 = (float)Math.Sin(num2);
-            double v3 = (float)Math.Cos(num2);
-            double num3 = yaw * 0.5f;
-            double v4 = (float)Math.Sin(num3);
-            double v5 = (float)Math.Cos(num3);
+            double halfPitch = pitch * 0.5f;
+            double sinHalfPitch = (float)Math.Sin(halfPitch);
+            double cosHalfPitch = (float)Math.Cos(halfPitch);
+            double halfYaw = yaw * 0.5f;
+            double sinHalfYaw = (float)Math.Sin(halfYaw);
+            double cosHalfYaw = (float)Math.Cos(halfYaw);
 
             // The constructor arguments are overwritten by the object initializer, so only the
             // values set below are kept.
             return new Quaternion(0, 0, 0, 0)
             {
-                w = v5 * v3 * z + v4 * v2 * v1,
-                x = v5 * v2 * z + v4 * v3 * v1,
-                y = v4 * v3 * z - v5 * v2 * v1,
-                z = v5 * v3 * v1 - v4 * v2 * z
+                w = cosHalfYaw * cosHalfPitch * cosHalfRoll + sinHalfYaw * sinHalfPitch * sinHalfRoll,
+                x = cosHalfYaw * sinHalfPitch * cosHalfRoll + sinHalfYaw * cosHalfPitch * sinHalfRoll,
+                y = sinHalfYaw * cosHalfPitch * cosHalfRoll - cosHalfYaw * sinHalfPitch * sinHalfRoll,
+                z = cosHalfYaw * cosHalfPitch * sinHalfRoll - sinHalfYaw * sinHalfPitch * cosHalfRoll
             };
         }
 
