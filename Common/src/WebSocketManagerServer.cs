@@ -32,7 +32,7 @@ namespace Common
             protected override void OnOpen()
             {
                 base.OnOpen();
-                System.Console.WriteLine("Client connected");
+                Console.WriteLine("Client connected");
                 client_count++;
                 
 
@@ -40,7 +40,7 @@ namespace Common
             protected override void OnClose(CloseEventArgs e)
             {
                 base.OnClose(e);
-                System.Console.WriteLine("Client disconnected");
+                Console.WriteLine("Client disconnected");
                 client_count--;
                 
 
