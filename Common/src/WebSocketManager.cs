@@ -50,7 +50,7 @@ namespace Common
             }
         }
 
-        public async Task SendMessageAsync(Byte[] message)
+        public async Task SendMessageAsync(byte[] message)
         {
             ArraySegment<byte> byteToSend = new ArraySegment<byte>(message);
             await this.webSocket.SendAsync(
