@@ -21,21 +21,21 @@ namespace web_gui_cyretix.Pages.Dashboard
         /// Clears the chart, applies options and installs empty datasets along with the current
         /// labels. This runs only once, from OnAfterRenderAsync.
         /// </summary>
-        public async Task HandleRedraw1()
+        public async Task HandleRedrawProcessor()
         {
             await lineChartProcessor.Clear();
             await lineChartProcessor.SetOptions(ops_fixed);
             await lineChartProcessor.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDataCPU(0));
         }
 
-        public async Task HandleRedraw2()
+        public async Task HandleRedrawMemory()
         {
             await lineChartMemory.Clear();
             await lineChartMemory.SetOptions(ops_fixed);
             await lineChartMemory.AddLabelsDatasetsAndUpdate(data_times.ToArray(), GetLineChartDataMemory(0));
         }
 
-        public async Task HandleRedraw3()
+        public async Task HandleRedrawNetwork()
         {
             await lineChartNetwork.Clear();
             await lineChartNetwork.SetOptions(ops);
@@ -489,9 +489,9 @@ namespace web_gui_cyretix.Pages.Dashboard
             if (lineChartProcessor != null && !first_time)
             {
                 first_time = true;
-                await HandleRedraw1();
-                await HandleRedraw2();
-                await HandleRedraw3();
+                await HandleRedrawProcessor();
+                await HandleRedrawMemory();
+                await HandleRedrawNetwork();
             }
         }
 
