@@ -40,13 +40,13 @@ namespace web_gui_cyretix.Pages.GUI
 
         System.Timers.Timer main_timer = new System.Timers.Timer();
         string value_operation_mode = "NDOF";
-        Int32 reset_counter = 999;
+        int reset_counter = 999;
 
-        Int32 fusion_alpha = 50;
-        Int32 fusion_beta = 60;
-        Int32 fusion_sigma_x = 2;
-        Int32 fusion_sigma_y = 2;
-        Int32 fusion_sigma_z = 2;
+        int fusion_alpha = 50;
+        int fusion_beta = 60;
+        int fusion_sigma_x = 2;
+        int fusion_sigma_y = 2;
+        int fusion_sigma_z = 2;
 
         string checkedValue = "ROS2";
 
@@ -192,7 +192,7 @@ namespace web_gui_cyretix.Pages.GUI
             c.new_status = new DeviceImuStatus();
             c.new_status.operation_mode = new_mode;
 
-            System.IO.MemoryStream writer = new System.IO.MemoryStream();
+            MemoryStream writer = new MemoryStream();
             Serializer.Serialize<DeviceImuCommand>(writer, c);
             ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.IMU, writer.ToArray());
         }
@@ -257,7 +257,7 @@ namespace web_gui_cyretix.Pages.GUI
         {
             DeviceImuCommand c = new DeviceImuCommand();
             c.command = "setBias";
-            System.IO.MemoryStream writer = new System.IO.MemoryStream();
+            MemoryStream writer = new MemoryStream();
             Serializer.Serialize<DeviceImuCommand>(writer, c);
             ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.IMU, writer.ToArray());
         }
@@ -266,7 +266,7 @@ namespace web_gui_cyretix.Pages.GUI
         {
             DeviceImuCommand c = new DeviceImuCommand();
             c.command = "setQuat";
-            System.IO.MemoryStream writer = new System.IO.MemoryStream();
+            MemoryStream writer = new MemoryStream();
             Serializer.Serialize<DeviceImuCommand>(writer, c);
             ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.IMU, writer.ToArray());
         }
@@ -275,7 +275,7 @@ namespace web_gui_cyretix.Pages.GUI
         {
             DeviceImuCommand c = new DeviceImuCommand();
             c.command = "setMag";
-            System.IO.MemoryStream writer = new System.IO.MemoryStream();
+            MemoryStream writer = new MemoryStream();
             Serializer.Serialize<DeviceImuCommand>(writer, c);
             ClientStatics.sendWebsocketNetwork(DeviceNetworkMode.IMU, writer.ToArray());
         }
@@ -624,7 +624,7 @@ namespace web_gui_cyretix.Pages.GUI
 				// Label text is minute, second and millisecond joined by commas. For example, 5
 				// min 7 s 42 ms gives "5,7,42". The labels are not zero-padded, so they only mark
 				// order, not a true time scale.
-				String time=DateTime.Now.Minute.ToString()+
+				string time=DateTime.Now.Minute.ToString()+
 					","+DateTime.Now.Second.ToString()+
 					","+DateTime.Now.Millisecond.ToString();
 
