@@ -477,55 +477,55 @@ namespace web_gui_cyretix.Pages.GUI
 
             // An animation length of zero means each 30 ms update is drawn without an animated
             // transition.
-            opsEuler.Animation = new Blazorise.Charts.ChartAnimation();
+            opsEuler.Animation = new ChartAnimation();
             opsEuler.Animation.Duration = 0;
 
-            opsEuler.Scales = new Blazorise.Charts.ChartScales();
-            opsEuler.Scales.Y = new Blazorise.Charts.ChartAxis();
-            opsEuler.Scales.X = new Blazorise.Charts.ChartAxis();
-            opsEuler.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
-            opsEuler.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsEuler.Scales = new ChartScales();
+            opsEuler.Scales.Y = new ChartAxis();
+            opsEuler.Scales.X = new ChartAxis();
+            opsEuler.Scales.Y.Title = new ChartScaleTitle();
+            opsEuler.Scales.X.Title = new ChartScaleTitle();
             opsEuler.Scales.Y.Title.Display = true;
             // The axis title only labels the chart. Values are plotted exactly as they arrive.
             opsEuler.Scales.Y.Title.Text = "Rotation (deg)";
             opsEuler.Scales.X.Title.Display = true;
             opsEuler.Scales.X.Title.Text = "Time (s)";
 
-            opsAcc.Animation = new Blazorise.Charts.ChartAnimation();
+            opsAcc.Animation = new ChartAnimation();
             opsAcc.Animation.Duration = 0;
 
-            opsAcc.Scales = new Blazorise.Charts.ChartScales();
-            opsAcc.Scales.Y = new Blazorise.Charts.ChartAxis();
-            opsAcc.Scales.X = new Blazorise.Charts.ChartAxis();
-            opsAcc.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
-            opsAcc.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsAcc.Scales = new ChartScales();
+            opsAcc.Scales.Y = new ChartAxis();
+            opsAcc.Scales.X = new ChartAxis();
+            opsAcc.Scales.Y.Title = new ChartScaleTitle();
+            opsAcc.Scales.X.Title = new ChartScaleTitle();
             opsAcc.Scales.Y.Title.Display = true;
             opsAcc.Scales.Y.Title.Text = "Acceleration (m/s2)";
             opsAcc.Scales.X.Title.Display = true;
             opsAcc.Scales.X.Title.Text = "Time (s)";
 
 
-            opsGyro.Animation = new Blazorise.Charts.ChartAnimation();
+            opsGyro.Animation = new ChartAnimation();
             opsGyro.Animation.Duration = 0;
 
-            opsGyro.Scales = new Blazorise.Charts.ChartScales();
-            opsGyro.Scales.Y = new Blazorise.Charts.ChartAxis();
-            opsGyro.Scales.X = new Blazorise.Charts.ChartAxis();
-            opsGyro.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
-            opsGyro.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsGyro.Scales = new ChartScales();
+            opsGyro.Scales.Y = new ChartAxis();
+            opsGyro.Scales.X = new ChartAxis();
+            opsGyro.Scales.Y.Title = new ChartScaleTitle();
+            opsGyro.Scales.X.Title = new ChartScaleTitle();
             opsGyro.Scales.Y.Title.Display = true;
             opsGyro.Scales.Y.Title.Text = "Angular velocity (rad/s)";
             opsGyro.Scales.X.Title.Display = true;
             opsGyro.Scales.X.Title.Text = "Time (s)";
 
-            opsMag.Animation = new Blazorise.Charts.ChartAnimation();
+            opsMag.Animation = new ChartAnimation();
             opsMag.Animation.Duration = 0;
 
-            opsMag.Scales = new Blazorise.Charts.ChartScales();
-            opsMag.Scales.Y = new Blazorise.Charts.ChartAxis();
-            opsMag.Scales.X = new Blazorise.Charts.ChartAxis();
-            opsMag.Scales.Y.Title = new Blazorise.Charts.ChartScaleTitle();
-            opsMag.Scales.X.Title = new Blazorise.Charts.ChartScaleTitle();
+            opsMag.Scales = new ChartScales();
+            opsMag.Scales.Y = new ChartAxis();
+            opsMag.Scales.X = new ChartAxis();
+            opsMag.Scales.Y.Title = new ChartScaleTitle();
+            opsMag.Scales.X.Title = new ChartScaleTitle();
             opsMag.Scales.Y.Title.Display = true;
             opsMag.Scales.Y.Title.Text = "Gauss (G)";
             opsMag.Scales.X.Title.Display = true;
