@@ -443,9 +443,7 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
         DeviceMLCommand ml_command = new DeviceMLCommand();
         ml_command.recording_name = value_recording_name;
         // Nothing is sent and the caption is left unchanged when validation fails.
-        var result = await record_validations.ValidateAll();
-
-        if (result)
+        if (await record_validations.ValidateAll())
         {
 
             if (value_record_button == "Start Recording")
@@ -474,9 +472,7 @@ public partial class DebugML : ComponentBase, IDisposable, IAsyncDisposable
         ml_command.model_name = value_model_name;
         ml_command.model_type = selectedTrainModel;
         ml_command.data = selectedRecording;
-        var result = await train_validations.ValidateAll();
-
-        if (result)
+        if (await train_validations.ValidateAll())
         {
 
             if (value_train_button == "Start Training")
