@@ -68,9 +68,7 @@ namespace web_gui_cyretix.Components.ML
                 {
                     button.OpenComponent<Icon>(8);
                     button.AddAttribute(9, "Name", iconName);
-                    // The cast to nullable matches the Icon component's IconSize parameter type,
-                    // which is needed because the attribute value is set as an object.
-                    button.AddAttribute(10, "IconSize", (IconSize?)IconSize.Large);
+                    button.AddAttribute(10, "IconSize", IconSize.Large);
                     button.AddAttribute(11, "Class", "mb-3");
                     button.AddAttribute(12, "Style", "color: #76b900");
                     button.CloseComponent();

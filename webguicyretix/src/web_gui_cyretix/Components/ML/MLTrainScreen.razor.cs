@@ -342,7 +342,7 @@ namespace web_gui_cyretix.Components.ML
                                     __builder5.CloseComponent();
 
                                     __builder5.OpenComponent<Divider>(235);
-                                    __builder5.AddAttribute(236, "DividerType", (DividerType?)DividerType.TextContent);
+                                    __builder5.AddAttribute(236, "DividerType", DividerType.TextContent);
                                     __builder5.AddAttribute(237, "Text", "Parameters");
                                     __builder5.CloseComponent();
 
@@ -406,7 +406,7 @@ namespace web_gui_cyretix.Components.ML
                                     __builder5.CloseComponent();
 
                                     __builder5.OpenComponent<Divider>(276);
-                                    __builder5.AddAttribute(277, "DividerType", (DividerType?)DividerType.TextContent);
+                                    __builder5.AddAttribute(277, "DividerType", DividerType.TextContent);
                                     __builder5.AddAttribute(278, "Text", "General");
                                     __builder5.CloseComponent();
 
@@ -468,7 +468,7 @@ namespace web_gui_cyretix.Components.ML
                                     __builder5.AddAttribute(312, "ChildContent", (RenderFragment)(__builder6 =>
                                     {
                                         __builder6.OpenComponent<Icon>(313);
-                                        __builder6.AddAttribute(314, "Name", (object)FontAwesomeIcons.Dumbbell);
+                                        __builder6.AddAttribute(314, "Name", FontAwesomeIcons.Dumbbell);
                                         __builder6.CloseComponent();
                                         __builder6.AddMarkupContent(315, "\n                ");
                                         __builder6.AddContent(316, valueTrainButton);
