@@ -688,13 +688,13 @@ namespace web_gui_cyretix.Pages.Dashboard
 
                 // The label is minute,second, for example 5,7 at 12:05:07. It repeats every hour
                 // and several samples within one second share a label.
-                var second = DateTime.Now.Minute.ToString() + "," + DateTime.Now.Second.ToString();
+                var time_label = DateTime.Now.Minute.ToString() + "," + DateTime.Now.Second.ToString();
 
                 if (this.inited && !wizard)
                 {
-                    lineChartProcessor.AddLabels(second);
-                    lineChartMemory.AddLabels(second);
-                    lineChartNetwork.AddLabels(second);
+                    lineChartProcessor.AddLabels(time_label);
+                    lineChartMemory.AddLabels(time_label);
+                    lineChartNetwork.AddLabels(time_label);
 
                     // The device sends a dot as decimal separator, whatever the browser's culture.
                     // A value that fails to parse is skipped, so viz_data_ready is still reset below.
