@@ -50,9 +50,9 @@ namespace web_gui_cyretix.Pages.GUI
         LineChart<double> lineChartHeart, lineChartBreath, lineChartMove;
         RadarChart<double> RadarChart;
 
-        LineChartOptions ops1 = new LineChartOptions();
-        LineChartOptions ops2 = new LineChartOptions();
-        LineChartOptions ops3 = new LineChartOptions();
+        LineChartOptions opsHeart = new LineChartOptions();
+        LineChartOptions opsBreath = new LineChartOptions();
+        LineChartOptions opsMove = new LineChartOptions();
 
         /// <summary>
         /// This is the inline style of the red dot over the radar image. Left and Top are pixel
@@ -82,41 +82,41 @@ namespace web_gui_cyretix.Pages.GUI
         {
             // An animation duration of 0 keeps the 30 ms redraws from restarting a transition on
             // every update.
-            ops1.Animation = new ChartAnimation();
-            ops1.Animation.Duration = 0;
-            ops1.Scales = new ChartScales();
-            ops1.Scales.Y = new ChartAxis();
-            ops1.Scales.X = new ChartAxis();
-            ops1.Scales.Y.Title = new ChartScaleTitle();
-            ops1.Scales.X.Title = new ChartScaleTitle();
-            ops1.Scales.Y.Title.Display = true;
-            ops1.Scales.Y.Title.Text = "Graph";
-            ops1.Scales.X.Title.Display = true;
-            ops1.Scales.X.Title.Text = "Time (s)";
+            opsHeart.Animation = new ChartAnimation();
+            opsHeart.Animation.Duration = 0;
+            opsHeart.Scales = new ChartScales();
+            opsHeart.Scales.Y = new ChartAxis();
+            opsHeart.Scales.X = new ChartAxis();
+            opsHeart.Scales.Y.Title = new ChartScaleTitle();
+            opsHeart.Scales.X.Title = new ChartScaleTitle();
+            opsHeart.Scales.Y.Title.Display = true;
+            opsHeart.Scales.Y.Title.Text = "Graph";
+            opsHeart.Scales.X.Title.Display = true;
+            opsHeart.Scales.X.Title.Text = "Time (s)";
 
-            ops2.Animation = new ChartAnimation();
-            ops2.Animation.Duration = 0;
-            ops2.Scales = new ChartScales();
-            ops2.Scales.Y = new ChartAxis();
-            ops2.Scales.X = new ChartAxis();
-            ops2.Scales.Y.Title = new ChartScaleTitle();
-            ops2.Scales.X.Title = new ChartScaleTitle();
-            ops2.Scales.Y.Title.Display = true;
-            ops2.Scales.Y.Title.Text = "Graph";
-            ops2.Scales.X.Title.Display = true;
-            ops2.Scales.X.Title.Text = "Time (s)";
+            opsBreath.Animation = new ChartAnimation();
+            opsBreath.Animation.Duration = 0;
+            opsBreath.Scales = new ChartScales();
+            opsBreath.Scales.Y = new ChartAxis();
+            opsBreath.Scales.X = new ChartAxis();
+            opsBreath.Scales.Y.Title = new ChartScaleTitle();
+            opsBreath.Scales.X.Title = new ChartScaleTitle();
+            opsBreath.Scales.Y.Title.Display = true;
+            opsBreath.Scales.Y.Title.Text = "Graph";
+            opsBreath.Scales.X.Title.Display = true;
+            opsBreath.Scales.X.Title.Text = "Time (s)";
 
-            ops3.Animation = new ChartAnimation();
-            ops3.Animation.Duration = 0;
-            ops3.Scales = new ChartScales();
-            ops3.Scales.Y = new ChartAxis();
-            ops3.Scales.X = new ChartAxis();
-            ops3.Scales.Y.Title = new ChartScaleTitle();
-            ops3.Scales.X.Title = new ChartScaleTitle();
-            ops3.Scales.Y.Title.Display = true;
-            ops3.Scales.Y.Title.Text = "Distance (cm)";
-            ops3.Scales.X.Title.Display = true;
-            ops3.Scales.X.Title.Text = "Time (s)";
+            opsMove.Animation = new ChartAnimation();
+            opsMove.Animation.Duration = 0;
+            opsMove.Scales = new ChartScales();
+            opsMove.Scales.Y = new ChartAxis();
+            opsMove.Scales.X = new ChartAxis();
+            opsMove.Scales.Y.Title = new ChartScaleTitle();
+            opsMove.Scales.X.Title = new ChartScaleTitle();
+            opsMove.Scales.Y.Title.Display = true;
+            opsMove.Scales.Y.Title.Text = "Distance (cm)";
+            opsMove.Scales.X.Title.Display = true;
+            opsMove.Scales.X.Title.Text = "Time (s)";
 
             // The timer polls for a new snapshot every 30 ms. It is started here, but it draws
             // nothing until the radar subscription below delivers a frame.
@@ -149,19 +149,19 @@ namespace web_gui_cyretix.Pages.GUI
         async Task HandleRedrawHeart()
         {
             await lineChartHeart.Clear();
-            await lineChartHeart.SetOptions( ops1 );
+            await lineChartHeart.SetOptions( opsHeart );
             await lineChartHeart.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetHeart( 0 ) );
         }
         async Task HandleRedrawBreath()
         {
             await lineChartBreath.Clear();
-            await lineChartBreath.SetOptions( ops2 );
+            await lineChartBreath.SetOptions( opsBreath );
             await lineChartBreath.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetBreath( 0 ) );
         }
         async Task HandleRedrawMove()
         {
             await lineChartMove.Clear();
-            await lineChartMove.SetOptions( ops3 );
+            await lineChartMove.SetOptions( opsMove );
             await lineChartMove.AddLabelsDatasetsAndUpdate( data_times.ToArray(), GetLineChartDatasetMove( 0 ) );
         }
 
