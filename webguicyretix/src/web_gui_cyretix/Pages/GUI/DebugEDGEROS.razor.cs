@@ -12,7 +12,7 @@ using static Common.ClientStatics;
 
 namespace web_gui_cyretix.Pages.GUI
 {
-    [Microsoft.AspNetCore.Components.Route("/debug_edgeros")]
+    [Route("/debug_edgeros")]
 
     /// <summary>
     /// Debug page for EDGEROS information

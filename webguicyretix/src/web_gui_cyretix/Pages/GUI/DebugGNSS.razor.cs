@@ -34,7 +34,7 @@ namespace web_gui_cyretix.Pages.GUI
         /// </summary>
         private string map_src = "https://www.openstreetmap.org/export/embed.html?bbox=11.31%2C48.05%2C11.41%2C48.15&amp;layer=mapnik";
 
-        System.Timers.Timer main_timer = new Timer();
+        Timer main_timer = new Timer();
 
         string value_time = "";
         string value_speed = "";
