@@ -177,7 +177,7 @@ namespace web_gui_cyretix.Pages.Dashboard
                 // "Sent" is shown as soon as the command is handed off. It is not confirmation
                 // that the device applied it. PushAsync is not awaited, so the notice appears on
                 // its own while this method returns.
-                snackbarStack.PushAsync((MarkupString)"Sent", Blazorise.Snackbar.SnackbarColor.Success, options =>
+                snackbarStack.PushAsync((MarkupString)"Sent", SnackbarColor.Success, options =>
                 {
                     options.CloseButtonIcon = "Ok";
                     // Both notices close on their own after 2000 ms.
@@ -186,7 +186,7 @@ namespace web_gui_cyretix.Pages.Dashboard
             }
             else
             {
-                snackbarStack.PushAsync((MarkupString)"Failed", Blazorise.Snackbar.SnackbarColor.Danger, options =>
+                snackbarStack.PushAsync((MarkupString)"Failed", SnackbarColor.Danger, options =>
                 {
                     options.CloseButtonIcon = "Failed";
                     options.IntervalBeforeClose =  2000;
@@ -197,7 +197,7 @@ namespace web_gui_cyretix.Pages.Dashboard
         /// Set from the page markup, so it is null until the page has rendered; SendConfig must not
         /// run before that.
         /// </summary>
-        Blazorise.Snackbar.SnackbarStack snackbarStack;
+        SnackbarStack snackbarStack;
         public static class CounterState
         {
 

@@ -134,7 +134,7 @@ namespace web_gui_cyretix.Pages.Dashboard
             base.OnInitialized();
         }
 
-        protected override async System.Threading.Tasks.Task OnInitializedAsync()
+        protected override async Task OnInitializedAsync()
         {
             var base_ip = NavigationManager.BaseUri;
 
@@ -431,11 +431,11 @@ namespace web_gui_cyretix.Pages.Dashboard
         }
 
 
-        private Task OnModalClosing(Blazorise.ModalClosingEventArgs e)
+        private Task OnModalClosing(ModalClosingEventArgs e)
         {
             // The modal closes only when the user closes it and cancelClose is not set; every
             // other close reason is cancelled.
-            e.Cancel = cancelClose || e.CloseReason != Blazorise.CloseReason.UserClosing;
+            e.Cancel = cancelClose || e.CloseReason != CloseReason.UserClosing;
             return Task.CompletedTask;
         }
 
@@ -484,7 +484,7 @@ namespace web_gui_cyretix.Pages.Dashboard
         /// The charts are set up only once, after the first render in which the chart reference
         /// exists; first_time keeps later renders from clearing them again.
         /// </summary>
-        protected override async System.Threading.Tasks.Task OnAfterRenderAsync(bool firstRender)
+        protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             if (lineChartProcessor != null && !first_time)
             {
@@ -761,7 +761,7 @@ namespace web_gui_cyretix.Pages.Dashboard
         /// The reboot path sends the config only after the user confirms inside ContinueWith. The
         /// non-reboot path sends without asking. False when the user declines or the prompt fails.
         /// </summary>
-        public async System.Threading.Tasks.Task<bool> ShowConfirmMessage(bool reboot)
+        public async Task<bool> ShowConfirmMessage(bool reboot)
         {
             try
             {
@@ -787,7 +787,7 @@ namespace web_gui_cyretix.Pages.Dashboard
             return true;
         }
 
-        public async System.Threading.Tasks.Task ShowConfirmMessageGeneral()
+        public async Task ShowConfirmMessageGeneral()
         {
             if (await MessageService.Confirm("This will take a minute to reboot the device. Do you want to continue?", "Confirmation"))
             {
@@ -803,7 +803,7 @@ namespace web_gui_cyretix.Pages.Dashboard
             }
         }
 
-        public async System.Threading.Tasks.Task ShowConfirmMessageParam()
+        public async Task ShowConfirmMessageParam()
         {
             if (await MessageService.Confirm("This will reset all ROS 2 parameters to default. Do you want to continue?", "Confirmation"))
             {
@@ -816,7 +816,7 @@ namespace web_gui_cyretix.Pages.Dashboard
             }
         }
 
-        public async System.Threading.Tasks.Task ShowConfirmMessageDCM()
+        public async Task ShowConfirmMessageDCM()
         {
             if (await MessageService.Confirm("Do you really want to restart the Device Communication Manager?", "Confirmation"))
             {
