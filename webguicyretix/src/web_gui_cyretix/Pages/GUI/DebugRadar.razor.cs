@@ -175,8 +175,8 @@ namespace web_gui_cyretix.Pages.GUI
 
                     Label = "Heartbeat Rate",
                     Data = new List<double>() { },
-                    BackgroundColor = backgroundColors3[ 3 ],
-                    BorderColor = backgroundColors3[ 3 ],
+                    BackgroundColor = lineColors[ 3 ],
+                    BorderColor = lineColors[ 3 ],
                     Fill = false,
                     PointRadius = 0,
                     Tension = 0.1f,
@@ -195,8 +195,8 @@ namespace web_gui_cyretix.Pages.GUI
 
                 Label = "Breath Rate",
                 Data = new List<double>() { },
-                BackgroundColor = backgroundColors3[ index ],
-                BorderColor = backgroundColors3[ index ],
+                BackgroundColor = lineColors[ index ],
+                BorderColor = lineColors[ index ],
                 Fill = false,
                 PointRadius = 0,
                 Tension = 0.1f,
@@ -212,8 +212,8 @@ namespace web_gui_cyretix.Pages.GUI
 
                 Label = "Distance Rate",
                 Data = new List<double>() { },
-                BackgroundColor = backgroundColors3[ index + 1 ],
-                BorderColor = backgroundColors3[ index + 1 ],
+                BackgroundColor = lineColors[ index + 1 ],
+                BorderColor = lineColors[ index + 1 ],
                 Fill = false,
                 PointRadius = 0,
                 Tension = 0.1f,
@@ -270,7 +270,7 @@ namespace web_gui_cyretix.Pages.GUI
         ChartColor.FromRgba(153, 102, 255, 1f),
         ChartColor.FromRgba(255, 159, 64, 1f)
     };
-        List<string> backgroundColors3 = new List<string>
+        List<string> lineColors = new List<string>
     {
         ChartColor.FromRgba(0, 206, 209, 1f),  // Turquoise
         ChartColor.FromRgba(138, 43, 226, 1f),  // BlueViolet
