@@ -83,9 +83,9 @@ namespace web_gui_cyretix.Components.ML
                                 // The icon colour is set inline on each entry, so changing the
                                 // accent means editing all five entries.
                                 __builder6.AddAttribute(27, "Style", " color: #76b900");
-                                // The icon is passed as object because IconName accepts several
-                                // icon forms.
-                                __builder6.AddAttribute(28, "IconName", IconName.Dashboard);
+                                // This icon is chosen by a numeric enum value rather than a named
+                                // icon. IconName accepts several icon forms.
+                                __builder6.AddAttribute(28, "IconName", (IconName)80);
                                 __builder6.CloseComponent();
                                 __builder6.AddMarkupContent(29, "\n                    Dashboard\n                ");
                             }
