@@ -49,7 +49,7 @@ namespace web_gui_cyretix.Pages.Dashboard
         {
             if (index == 0)
             {
-                var dataset = new LineChartDataset<double>
+                return new LineChartDataset<double>
                 {
                     Label = "olixOS",
                     Data = new List<double>(),
@@ -60,8 +60,6 @@ namespace web_gui_cyretix.Pages.Dashboard
                     Tension = 0.1f,
                     BorderDash = new List<int>(),
                 };
-
-                return dataset;
             }
             return null;
         }
@@ -70,7 +68,7 @@ namespace web_gui_cyretix.Pages.Dashboard
         {
             if (index == 0)
             {
-                var dataset = new LineChartDataset<double>
+                return new LineChartDataset<double>
                 {
                     Label = "Memory",
                     Data = new List<double>(),
@@ -81,8 +79,6 @@ namespace web_gui_cyretix.Pages.Dashboard
                     Tension = 0.1f,
                     BorderDash = new List<int>(),
                 };
-
-                return dataset;
             }
             return null;
         }
@@ -95,7 +91,7 @@ namespace web_gui_cyretix.Pages.Dashboard
         {
             if (index == 0)
             {
-                var dataset = new LineChartDataset<double>
+                return new LineChartDataset<double>
                 {
                     Label = "Rx",
                     Data = new List<double>(),
@@ -106,13 +102,11 @@ namespace web_gui_cyretix.Pages.Dashboard
                     Tension = 0.1f,
                     BorderDash = new List<int>(),
                 };
-
-                return dataset;
             }
 
             if (index == 1)
             {
-                var dataset = new LineChartDataset<double>
+                return new LineChartDataset<double>
                 {
                     Label = "Tx",
                     Data = new List<double>(),
@@ -123,8 +117,6 @@ namespace web_gui_cyretix.Pages.Dashboard
                     Tension = 0.1f,
                     BorderDash = new List<int>(),
                 };
-
-                return dataset;
             }
             return null;
         }
