@@ -170,7 +170,7 @@ namespace web_gui_cyretix.Pages.GUI
             // Only index 0 yields a dataset; any other index returns null.
             if( index == 0 )
             {
-                var dataset = new LineChartDataset<double>
+                return new LineChartDataset<double>
                 {
 
                     Label = "Heartbeat Rate",
@@ -182,15 +182,13 @@ namespace web_gui_cyretix.Pages.GUI
                     Tension = 0.1f,
                     BorderDash = new List<int> { },
                 };
-
-                return dataset;
             }
 
             return null;
         }
         LineChartDataset<double> GetLineChartDatasetBreath( int index )
         {
-            var dataset = new LineChartDataset<double>
+            return new LineChartDataset<double>
             {
 
                 Label = "Breath Rate",
@@ -202,12 +200,10 @@ namespace web_gui_cyretix.Pages.GUI
                 Tension = 0.1f,
                 BorderDash = new List<int> { },
             };
-
-            return dataset;
         }
         LineChartDataset<double> GetLineChartDatasetMove( int index )
         {
-            var dataset = new LineChartDataset<double>
+            return new LineChartDataset<double>
             {
 
                 Label = "Distance Rate",
@@ -219,8 +215,6 @@ namespace web_gui_cyretix.Pages.GUI
                 Tension = 0.1f,
                 BorderDash = new List<int> { },
             };
-
-            return dataset;
         }
 
         //visualization
